@@ -1,0 +1,58 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Notifies subscribers once every secondIncrement seconds of wall-clock time.
+/// </summary>
+class ConductorService : PeriodicService {
+  private bool trigReady = false;
+  private int secondIncrement = 0;
+
+  void Awake() {
+    this.ServiceName = "Conductor";
+  }
+
+  protected override void Initialize(SimpleJSON.JSONNode serviceData) {
+    if (serviceData["secondIncrement"] != null) {
+      this.secondIncrement = serviceData["secondIncrement"].AsInt;
+    }
+  }
+
+  public override void Enable() {
+    this.enabled = true;
+  }
+
+  public override void Disable() {
+    this.enabled = false;
+  }
+
+  public override void Refresh() {}
+
+  void FixedUpdate() {
+    if (this.secondIncrement != 0) {
+      // FixedUpdate runs many times per second, so the matching second would fire repeatedly;
+      // trigReady limits it to one notification per cycle.
+      if (DateTime.Now.Second % this.secondIncrement == 0) {
+        NotifyWrapper();
+      }
+      // Re-arms only on the following second, e.g. with increment 5 the trigger fires at :00 and
+      // re-arms at :01.
+      if (DateTime.Now.Second % this.secondIncrement == 1) {
+        trigReady = true;
+      }
+    }
+  }
+
+  private void NotifyWrapper() {
+    if (trigReady) {
+      trigReady = false;
+      Debug.Log("NotifyWrapper");
+      SimpleJSON.JSONArray serviceDataArray = new SimpleJSON.JSONArray();
+      serviceDataArray.Add(new SimpleJSON.JSONData("FIRE!"));
+      ServiceData serviceData = new ServiceData(serviceDataArray);
+
+      this.Notify(serviceData);
+    }
+  }
+
+}
