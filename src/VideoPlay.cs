@@ -83,18 +83,18 @@ public class VideoPlay : Module
         if (showControls)
         {
             btn_close.GetComponent<Image>().enabled = true;
-            btn_close.GetComponent<Button>().enabled = true;
+            btn_close.GetComponent<UnityEngine.UI.Button>().enabled = true;
             // Execute adds listeners and SetInvisible removes them all, so a hide must come
             // between showings or one click runs a handler twice.
-            btn_close.GetComponent<Button>().onClick.AddListener(DoCallback);
+            btn_close.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(DoCallback);
 
             btn_pfs.GetComponent<Image>().enabled = true;
-            btn_pfs.GetComponent<Button>().enabled = true;
-            btn_pfs.GetComponent<Button>().onClick.AddListener(PlayFromStart);
+            btn_pfs.GetComponent<UnityEngine.UI.Button>().enabled = true;
+            btn_pfs.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(PlayFromStart);
 
             btn_ps.GetComponent<Image>().enabled = true;
-            btn_ps.GetComponent<Button>().enabled = true;
-            btn_ps.GetComponent<Button>().onClick.AddListener(PlayPauseToggle);
+            btn_ps.GetComponent<UnityEngine.UI.Button>().enabled = true;
+            btn_ps.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(PlayPauseToggle);
         }
 
         // Autoplay
@@ -112,16 +112,16 @@ public class VideoPlay : Module
 
         
         btn_ps.GetComponent<Image>().enabled = false;
-        btn_ps.GetComponent<Button>().enabled = false;
-        btn_ps.GetComponent<Button>().onClick.RemoveAllListeners();
+        btn_ps.GetComponent<UnityEngine.UI.Button>().enabled = false;
+        btn_ps.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
 
         btn_pfs.GetComponent<Image>().enabled = false;
-        btn_pfs.GetComponent<Button>().enabled = false;
-        btn_pfs.GetComponent<Button>().onClick.RemoveAllListeners();
+        btn_pfs.GetComponent<UnityEngine.UI.Button>().enabled = false;
+        btn_pfs.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
 
         btn_close.GetComponent<Image>().enabled = false;
-        btn_close.GetComponent<Button>().enabled = false;
-        btn_close.GetComponent<Button>().onClick.RemoveAllListeners();
+        btn_close.GetComponent<UnityEngine.UI.Button>().enabled = false;
+        btn_close.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
 
         base.SetInvisible();
     }
