@@ -1,0 +1,57 @@
+// Test helper: a fresh engine for each test, its log recorded, and a QList built from a cue list
+// the way the client builds it.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class EngineTest : IDisposable
+{
+    protected readonly List<string> log = new List<string>();
+
+    protected EngineTest()
+    {
+        Engine.Reset();
+        Engine.SceneName = "Client";
+        Debug.Logged += Record;
+    }
+
+    private void Record(string line)
+    {
+        lock (log) log.Add(line);
+    }
+
+    public void Dispose()
+    {
+        Debug.Logged -= Record;
+    }
+
+    protected int Count(string text)
+    {
+        lock (log) return log.FindAll(l => l.Contains(text)).Count;
+    }
+
+    protected static QList Load(string json)
+    {
+        GameObject t = new GameObject();
+        t.name = QList.NAME;
+        QList qlist = t.AddComponent<QList>();
+        qlist.Initialize(json);
+        return qlist;
+    }
+
+    /// <summary>A cue list of one syncpoint per module list given.</summary>
+    protected static QList LoadSyncpoints(params string[] moduleLists)
+    {
+        List<string> sps = new List<string>();
+        for (int i = 0; i < moduleLists.Length; i++) sps.Add("{\"label\":\"sp" + i + "\",\"modules\":[" + moduleLists[i] + "]}");
+        return Load("{\"syncpoints\":[" + string.Join(",", sps) + "]}");
+    }
+
+    protected static void Run(float seconds)
+    {
+        Engine.Run(seconds);
+    }
+}
