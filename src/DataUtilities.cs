@@ -46,7 +46,7 @@ public class DataUtilities
     public static JSONNode Serialize(ValueType obj)
     {
         // Vector2 is not dispatched here, so a boxed Vector2 throws ArgumentException; bool yields
-        // null.
+        // null; an int gives its number.
         if (obj is Color)
         {
             return Serialize((Color)obj);
@@ -66,6 +66,10 @@ public class DataUtilities
         else if (obj is bool)
         {
             return null;
+        }
+        else if (obj is int)
+        {
+            return new JSONData((int)obj);
         }
         else
         {
@@ -139,7 +143,7 @@ public class DataUtilities
         {
             return GetFloatWithDSCheck(parameters);
         }
-        else if (name.Equals("HPFCutoff"))
+        else if (name.Equals("LPFCutoff"))
         {
             return GetFloatWithDSCheck(parameters);
         }

@@ -295,7 +295,8 @@ public abstract class Module : MonoBehaviour {
 	}
 
     /// <summary>
-    /// Every name, known or not, resolves to the transform, which holds all three properties.
+    /// position, rotation and localScale resolve to the transform, which holds all three
+    /// properties; any other name is a property of the module itself.
     /// </summary>
     public virtual object GetBaseProperty(string name)
     {
@@ -307,7 +308,7 @@ public abstract class Module : MonoBehaviour {
             case "localScale":
                 break;        
             default:
-                return gameObject.transform;
+                return this;
         }
 
         return gameObject.transform;

@@ -134,13 +134,13 @@ public class Morph : Module
     }
 
     public void SetTargetModuleId(string Id) {
-        if (targetModuleIds == null) {
+        if (targetModuleIds == null || targetModuleIds.Count == 0) {
             targetModuleIds = new List<string>();
             targetModuleIds.Add(Id);
         }
         
         targetModuleIds[0] = Id;
-        SetTarget(GetQList().GetModuleByID(parameters["id"]));
+        SetTarget(GetQList().GetModuleByID(Id));
     }
 
     public string GetTargetId() {

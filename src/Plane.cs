@@ -24,7 +24,7 @@ public class Plane : Module
     {
         JSONClass obj = new JSONClass();
         obj.Add("position", DataUtilities.Serialize(transform.position));
-        obj.Add("rotation", DataUtilities.Serialize(transform.rotation));
+        obj.Add("rotation", DataUtilities.Serialize(transform.rotation.eulerAngles));
         obj.Add("localScale", DataUtilities.Serialize(transform.localScale));
         obj.Add("color", DataUtilities.Serialize(gameObject.GetComponent<Renderer>().material.color));
         return obj;
