@@ -70,8 +70,9 @@ public static class Program
                 break;
             case "tap":
                 string[] xy = rest.Split(' ');
-                float x;
-                if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)) Engine.Tap(x, Float(xy[1]));
+                float x, y;
+                if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                    && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)) Engine.Tap(x, y);
                 else if (!Engine.Tap(rest)) Console.WriteLine("nothing to tap: " + rest);
                 break;
             case "":

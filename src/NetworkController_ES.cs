@@ -708,6 +708,7 @@ public class NetworkController_ES : NetworkBehaviour {
 
           // initialize everything in the file
         qlist.Initialize( json_string );
+        StartCoroutine( BuildSyncpointList() );
         
     }
     

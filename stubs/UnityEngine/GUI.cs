@@ -126,7 +126,7 @@ namespace UnityEngine
 
         public static bool Button(Rect position, Texture image)
         {
-            return Record("image-button", position, image.width + "x" + image.height);
+            return Record("image-button", position, image.name + " " + image.width + "x" + image.height);
         }
 
         public static bool Button(Rect position, Texture image, GUIStyle style)

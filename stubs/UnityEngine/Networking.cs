@@ -3,7 +3,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using UnityEngine.Networking.Match;
 
 namespace UnityEngine
@@ -145,28 +149,86 @@ namespace UnityEngine.Networking
         }
     }
 
-    /// <summary>One end of a link; the host's own local connection has hostId -1.</summary>
+    /// <summary>One end of a link: the host's own local connection (hostId -1), or loopback TCP
+    /// framed as message type, length, payload.</summary>
     public class NetworkConnection
     {
+        internal const short OwnerMsg = 4;
         public int hostId;
         public int connectionId;
         internal GameObject player;
         internal Action<short, byte[]> deliver;
+        internal TcpClient socket;
 
         public bool Send(short msgType, MessageBase msg)
         {
             NetworkWriter w = new NetworkWriter();
             msg.Serialize(w);
             if (deliver == null) return false;
-            deliver(msgType, w.ToArray());
-            return true;
+            try
+            {
+                deliver(msgType, w.ToArray());
+                return true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("[network] send to connection " + connectionId + " failed: " + e.Message);
+                return false;
+            }
+        }
+
+        internal static NetworkConnection Over(TcpClient socket, int hostId)
+        {
+            NetworkConnection c = new NetworkConnection { hostId = hostId, socket = socket };
+            NetworkStream stream = socket.GetStream();
+            c.deliver = (type, payload) =>
+            {
+                byte[] frame = new byte[6 + payload.Length];
+                BitConverter.GetBytes(type).CopyTo(frame, 0);
+                BitConverter.GetBytes(payload.Length).CopyTo(frame, 2);
+                payload.CopyTo(frame, 6);
+                lock (c) stream.Write(frame, 0, frame.Length);
+            };
+            return c;
+        }
+
+        /// <summary>Reads frames on its own thread until the link closes, then calls closed.</summary>
+        internal void Read(Action<short, byte[]> received, Action closed)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    BinaryReader r = new BinaryReader(socket.GetStream());
+                    while (true)
+                    {
+                        short type = r.ReadInt16();
+                        received(type, r.ReadBytes(r.ReadInt32()));
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                closed();
+            }) { IsBackground = true }.Start();
+        }
+
+        internal void Close()
+        {
+            if (socket != null) socket.Close();
         }
     }
 
+    internal class EmptyMessage : MessageBase
+    {
+    }
+
+    /// <summary>Handlers by message type, and what the network threads hand to the engine's
+    /// thread, run there in order.</summary>
     internal class Handlers
     {
         private readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
-        private readonly Queue<NetworkMessage> inbox = new Queue<NetworkMessage>();
+        private readonly Queue<Action> inbox = new Queue<Action>();
 
         public void Clear()
         {
@@ -179,24 +241,40 @@ namespace UnityEngine.Networking
             handlers[msgType] = handler;
         }
 
-        public void Post(NetworkConnection conn, short msgType, byte[] payload)
+        public void Post(Action action)
         {
-            lock (inbox) inbox.Enqueue(new NetworkMessage { msgType = msgType, conn = conn, reader = new NetworkReader(payload) });
+            lock (inbox) inbox.Enqueue(action);
         }
 
-        /// <summary>Runs the queued messages on the engine's thread.</summary>
+        public void Post(NetworkConnection conn, short msgType, byte[] payload)
+        {
+            Post(() => Handle(conn, msgType, payload));
+        }
+
+        public void Handle(NetworkConnection conn, short msgType, byte[] payload)
+        {
+            NetworkMessageDelegate h;
+            if (handlers.TryGetValue(msgType, out h)) h(new NetworkMessage { msgType = msgType, conn = conn, reader = new NetworkReader(payload) });
+        }
+
         public void Dispatch()
         {
             while (true)
             {
-                NetworkMessage m;
+                Action a;
                 lock (inbox)
                 {
                     if (inbox.Count == 0) return;
-                    m = inbox.Dequeue();
+                    a = inbox.Dequeue();
                 }
-                NetworkMessageDelegate h;
-                if (handlers.TryGetValue(m.msgType, out h)) h(m);
+                try
+                {
+                    a();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
     }
@@ -205,9 +283,12 @@ namespace UnityEngine.Networking
     {
         internal static readonly List<NetworkConnection> list = new List<NetworkConnection>();
         internal static readonly Handlers handlers = new Handlers();
+        private static TcpListener listener;
+        internal static MatchInfo match;
+
         public static bool active { get; internal set; }
 
-        /// <summary>Indexed by connection id; the host's local connection is at 0.</summary>
+        /// <summary>Indexed by connection id: the host's local connection at 0, a closed one null.</summary>
         public static List<NetworkConnection> connections
         {
             get { return list; }
@@ -215,13 +296,79 @@ namespace UnityEngine.Networking
 
         public static bool Listen(MatchInfo matchInfo, int listenPort)
         {
-            return Listen(listenPort);
+            match = matchInfo;
+            bool ok = Listen(listenPort);
+            if (ok) NetworkMatch.Update(matchInfo.networkId, listenPort, 1);
+            return ok;
         }
 
+        /// <summary>Accepts clients on 127.0.0.1 at the port; a second call keeps the first.</summary>
         public static bool Listen(int serverPort)
         {
+            if (listener != null) return true;
+            try
+            {
+                listener = new TcpListener(IPAddress.Loopback, serverPort);
+                listener.Start();
+            }
+            catch (SocketException e)
+            {
+                Debug.LogError("[network] cannot listen on port " + serverPort + ": " + e.Message);
+                listener = null;
+                return false;
+            }
             active = true;
+            Debug.Log("[network] server listening on 127.0.0.1:" + serverPort);
+            TcpListener l = listener;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true) Accepted(NetworkConnection.Over(l.AcceptTcpClient(), 0));
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
             return true;
+        }
+
+        private static void Accepted(NetworkConnection conn)
+        {
+            handlers.Post(() =>
+            {
+                conn.connectionId = list.Count;
+                list.Add(conn);
+                SizeChanged();
+                if (NetworkManager.singleton != null) NetworkManager.singleton.OnServerConnect(conn);
+            });
+            conn.Read((type, payload) =>
+            {
+                if (type == MsgType.AddPlayer) handlers.Post(() => NetworkManager.singleton.OnServerAddPlayer(conn, 0));
+                else handlers.Post(conn, type, payload);
+            }, () => handlers.Post(() =>
+            {
+                Debug.Log("[network] connection " + conn.connectionId + " closed");
+                if (conn.connectionId < list.Count && list[conn.connectionId] == conn) list[conn.connectionId] = null;
+                if (conn.player != null) Object.Destroy(conn.player);
+                SizeChanged();
+            }));
+        }
+
+        private static void SizeChanged()
+        {
+            if (match != null) NetworkMatch.Update(match.networkId, 0, list.Count(c => c != null));
+        }
+
+        internal static void Shutdown()
+        {
+            if (listener != null) listener.Stop();
+            listener = null;
+            foreach (NetworkConnection c in list) if (c != null) c.Close();
+            list.Clear();
+            handlers.Clear();
+            active = false;
+            match = null;
         }
 
         public static bool SendToClient(int connectionId, short msgType, MessageBase msg)
@@ -249,9 +396,11 @@ namespace UnityEngine.Networking
             handlers.Register(msgType, handler);
         }
 
+        /// <summary>The player is the connection's; a remote client is told to make its own copy.</summary>
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
         {
             conn.player = player;
+            if (conn.hostId != -1) conn.Send(NetworkConnection.OwnerMsg, new EmptyMessage());
             return true;
         }
     }
@@ -266,11 +415,6 @@ namespace UnityEngine.Networking
             get { return toServer != null; }
         }
 
-        public NetworkConnection connection
-        {
-            get { return toServer; }
-        }
-
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
         {
             handlers.Register(msgType, handler);
@@ -279,6 +423,42 @@ namespace UnityEngine.Networking
         public bool Send(short msgType, MessageBase msg)
         {
             return toServer != null && toServer.Send(msgType, msg);
+        }
+
+        /// <summary>Connects on a network thread; the engine's thread then hears of it.</summary>
+        internal void Connect(string address, int port, NetworkManager manager)
+        {
+            new Thread(() =>
+            {
+                TcpClient socket = new TcpClient();
+                try
+                {
+                    socket.Connect(address, port);
+                }
+                catch (Exception e)
+                {
+                    handlers.Post(() => Debug.LogError("[network] cannot connect to " + address + ":" + port + ": " + e.Message));
+                    return;
+                }
+                NetworkConnection conn = NetworkConnection.Over(socket, 0);
+                handlers.Post(() =>
+                {
+                    toServer = conn;
+                    Debug.Log("[network] connected to " + address + ":" + port);
+                    manager.OnClientConnect(conn);
+                });
+                conn.Read((type, payload) =>
+                {
+                    if (type == NetworkConnection.OwnerMsg) handlers.Post(() => manager.SpawnOwnPlayer());
+                    else handlers.Post(conn, type, payload);
+                }, () => handlers.Post(() =>
+                {
+                    if (toServer != conn) return;
+                    toServer = null;
+                    Debug.Log("[network] disconnected from the server");
+                    handlers.Handle(conn, MsgType.Disconnect, new byte[0]);
+                }));
+            }) { IsBackground = true }.Start();
         }
     }
 
@@ -320,10 +500,9 @@ namespace UnityEngine.Networking
 
         internal static void Reset()
         {
+            if (singleton != null) singleton.StopClient();
             singleton = null;
-            NetworkServer.list.Clear();
-            NetworkServer.active = false;
-            NetworkServer.handlers.Clear();
+            NetworkServer.Shutdown();
         }
 
         private void Awake()
@@ -333,7 +512,7 @@ namespace UnityEngine.Networking
 
         public int numPlayers
         {
-            get { return NetworkServer.list.FindAll(c => c != null && c.player != null).Count; }
+            get { return NetworkServer.list.Count(c => c != null && c.player != null); }
         }
 
         public bool IsClientConnected()
@@ -352,9 +531,9 @@ namespace UnityEngine.Networking
         }
 
         /// <summary>A server with the host's own client on local connection 0.</summary>
-        public virtual NetworkClient StartHost()
+        public NetworkClient StartHost()
         {
-            NetworkServer.Listen(networkPort);
+            if (!NetworkServer.Listen(networkPort)) return null;
             OnStartServer();
             NetworkConnection local = new NetworkConnection { hostId = -1, connectionId = 0 };
             NetworkConnection toServer = new NetworkConnection { hostId = -1, connectionId = 0 };
@@ -372,18 +551,34 @@ namespace UnityEngine.Networking
 
         public NetworkClient StartClient(MatchInfo info)
         {
+            networkAddress = info.address;
+            networkPort = info.port;
             return StartClient();
         }
 
+        /// <summary>Connects to networkAddress:networkPort, mapped by STANDIN_HOSTS like a URL's host.</summary>
         public NetworkClient StartClient()
         {
-            Debug.LogError("[network] no server at " + networkAddress + ":" + networkPort);
-            return null;
+            client = new NetworkClient();
+            OnStartClient(client);
+            Uri mapped = WWW.Map("http://" + networkAddress + ":" + networkPort + "/");
+            if (mapped == null) Debug.LogError("[network] cannot reach " + networkAddress + " (host not mapped by STANDIN_HOSTS)");
+            else client.Connect(mapped.Host, mapped.Port, this);
+            return client;
         }
 
         public void StopClient()
         {
-            if (client != null) client.toServer = null;
+            if (client == null || client.toServer == null) return;
+            NetworkConnection conn = client.toServer;
+            client.toServer = null;
+            conn.Close();
+        }
+
+        internal void SpawnOwnPlayer()
+        {
+            GameObject player = (GameObject)Instantiate(playerPrefab);
+            player.name = "PlayerEntity";
         }
 
         public virtual void OnStartServer()
@@ -402,6 +597,7 @@ namespace UnityEngine.Networking
         public virtual void OnClientConnect(NetworkConnection conn)
         {
             if (conn.hostId == -1) OnServerAddPlayer(NetworkServer.list[0], 0);
+            else conn.Send(MsgType.AddPlayer, new EmptyMessage());
         }
 
         public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)

@@ -84,7 +84,8 @@ namespace UnityEngine
         }
 
         /// <summary>A tap on a UI button by its object's name, or else on the centre of the GUI
-        /// control drawn last frame with that label. False when there is neither.</summary>
+        /// control drawn last frame with that label (or, failing that, one whose label holds it).
+        /// False when there is neither.</summary>
         public static bool Tap(string target)
         {
             GameObject go = GameObject.Find(target);
@@ -94,7 +95,7 @@ namespace UnityEngine
                 b.onClick.Invoke();
                 return true;
             }
-            GUI.Control c = GUI.lastFrame.LastOrDefault(k => k.text == target);
+            GUI.Control c = GUI.lastFrame.LastOrDefault(k => k.text == target) ?? GUI.lastFrame.LastOrDefault(k => k.text.Contains(target));
             if (c == null) return false;
             GUI.Tap(c.rect.x + c.rect.width / 2, c.rect.y + c.rect.height / 2);
             return true;
