@@ -54,4 +54,33 @@ public abstract class EngineTest : IDisposable
     {
         Engine.Run(seconds);
     }
+
+    /// <summary>Runs frames in real time until the condition holds or the seconds pass.</summary>
+    protected static bool WaitFor(Func<bool> condition, float seconds = 10f)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.Now > end) return false;
+            Engine.Frame(0.02f);
+            System.Threading.Thread.Sleep(10);
+        }
+        return true;
+    }
+
+    protected static int FreePort()
+    {
+        System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    protected static string TempFolder()
+    {
+        string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cuelist-test-" + Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(dir);
+        return dir;
+    }
 }

@@ -7,30 +7,50 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 
 public static class WebServer
 {
     public static int Main(string[] args)
     {
-        string root = Path.GetFullPath(args.Length > 0 ? args[0] : ".");
-        int port = args.Length > 1 ? int.Parse(args[1]) : 8080;
+        Serve(args.Length > 0 ? args[0] : ".", args.Length > 1 ? int.Parse(args[1]) : 8080);
+        Thread.Sleep(Timeout.Infinite);
+        return 0;
+    }
+
+    /// <summary>Serves the folder on 127.0.0.1 at the port from a background thread.</summary>
+    public static HttpListener Serve(string folder, int port)
+    {
+        string root = Path.GetFullPath(folder);
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         listener.Start();
         Console.WriteLine("serving " + root + " on http://127.0.0.1:" + port + "/");
-        while (true)
+        new Thread(() =>
         {
-            HttpListenerContext context = listener.GetContext();
-            try
+            while (listener.IsListening)
             {
-                Answer(root, context);
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                try
+                {
+                    Answer(root, context);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: " + e.Message);
+                }
+                context.Response.Close();
             }
-            catch (Exception e)
-            {
-                Console.WriteLine("error: " + e.Message);
-            }
-            context.Response.Close();
-        }
+        }) { IsBackground = true }.Start();
+        return listener;
     }
 
     private static void Answer(string root, HttpListenerContext context)
