@@ -24,14 +24,14 @@ public class FMSynthesis : Instrument {
     Gain = g;
     modFreq = e["ModulatorFrequency"].AsFloat;
     modDepth = e["ModulatorDepth"].AsFloat;
+    ModulationDepth = modDepth;
     myInc = new double[2];
     myPhase = new double[2];
 
     myInc[0] = Frequency * 2 * Math.PI / sampling_frequency;
     myPhase[0] = 0;
 
-    // This increment has no factor of 2, so the modulator runs at half of ModulatorFrequency.
-    myInc[1] = modFreq * Math.PI / sampling_frequency;
+    myInc[1] = modFreq * 2 * Math.PI / sampling_frequency;
     myPhase[1] = 0;
   }
   void OnAudioFilterRead(float[] data, int channels) {

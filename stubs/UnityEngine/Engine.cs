@@ -32,6 +32,7 @@ namespace UnityEngine
             Time.time = 0;
             frameCount = 0;
             GUI.Reset();
+            AudioSource.ResetMix();
             Networking.NetworkManager.Reset();
             DG.Tweening.DOTween.Clear();
         }
@@ -58,6 +59,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in live) if (!b.destroyed && b.gameObject.activeInHierarchy) b.RunInvokes();
             Networking.NetworkManager.Pump();
             DG.Tweening.DOTween.Step(dt);
+            AudioSource.MixFrame();
             GUI.BeginFrame();
             foreach (MonoBehaviour b in Live().ToArray()) if (Runs(b) && b.started) Message(b, "OnGUI");
             GUI.EndFrame();
