@@ -90,4 +90,31 @@ public class WebTests : EngineTest
         Assert.True(WaitFor(() => refused.isDone));
         Assert.Contains("not mapped", refused.error);
     }
+
+    [Fact]
+    public void AudioPlaysItsDownloadedClipWithItsSettingsAndStopsWhenHidden()
+    {
+        File.WriteAllText(Path.Combine(folder, "a.wav"), "RIFF");
+        File.WriteAllText(Path.Combine(folder, "b.wav"), "RIFF");
+        QList q = LoadSyncpoints(
+            "{\"type\":\"AudioPlay\",\"id\":\"ap\",\"label\":\"song\",\"loop\":true,\"params\":{\"Volume\":0.6,\"HiPass\":{\"CutoffFrequency\":300,\"Resonance\":2}}," +
+            "\"webAssets\":[{\"name\":\"a\",\"url\":\"http://events.example/a.wav\"}]}," +
+            "{\"type\":\"AudioPlay\",\"id\":\"plain\",\"label\":\"plain\",\"params\":{\"Volume\":0.5},\"webAssets\":[{\"name\":\"b\",\"url\":\"http://events.example/b.wav\"}]}," +
+            "{\"type\":\"RandomAudio\",\"id\":\"ra\",\"label\":\"any\",\"params\":{\"Volume\":1},\"webAssets\":[" +
+            "{\"name\":\"a\",\"url\":\"http://events.example/a.wav\"},{\"name\":\"b\",\"url\":\"http://events.example/b.wav\"}]}", "");
+        AudioSource song = q.GetModuleByID("ap").GetComponent<AudioSource>(), any = q.GetModuleByID("ra").GetComponent<AudioSource>();
+        Assert.True(WaitFor(() => song.clip != null && any.clip != null && q.GetModuleByID("plain").GetComponent<AudioSource>().clip != null));
+        Assert.Contains(any.clip.name, new[] { "http://events.example/a.wav", "http://events.example/b.wav" });
+
+        q.Execute(0);
+        Run(0.1f);
+        Assert.Equal(1, Count("[audio] song plays http://events.example/a.wav at volume 0.6, looping, high-pass 300 Hz Q 2, low-pass 22000 Hz Q 1"));
+        Assert.Equal(1, Count("[audio] plain plays http://events.example/b.wav at volume 0.5, high-pass 20 Hz Q 1, low-pass 22000 Hz Q 1"));
+        Assert.True(any.isPlaying);
+
+        q.Execute(1);
+        Run(0.1f);
+        Assert.False(song.isPlaying);
+        Assert.Equal(1, Count("[audio] song stops"));
+    }
 }
