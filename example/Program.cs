@@ -75,10 +75,36 @@ public static class Program
                     && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)) Engine.Tap(x, y);
                 else if (!Engine.Tap(rest)) Console.WriteLine("nothing to tap: " + rest);
                 break;
+            case "type":
+                if (!Engine.Type(rest)) Console.WriteLine("no keyboard or text field takes text");
+                break;
+            case "done":
+            case "cancel":
+                TouchScreenKeyboard k = TouchScreenKeyboard.current;
+                if (k == null) Console.WriteLine("no keyboard");
+                else if (command == "done") k.done = true;
+                else k.wasCanceled = true;
+                break;
+            case "accel":
+                string[] v = rest.Split(' ');
+                Input.acceleration = new Vector3(Float(v[0]), Float(v[1]), Float(v[2]));
+                break;
+            case "track":
+                string[] t = rest.Split(' ');
+                GameObject target = GameObject.Find(t[0]);
+                TrackableBehaviour tb = target == null ? null : target.GetComponent<TrackableBehaviour>();
+                if (tb == null) Console.WriteLine("no trackable " + t[0]);
+                else tb.SetStatus((TrackableBehaviour.Status)Enum.Parse(typeof(TrackableBehaviour.Status), t[1]));
+                break;
+            case "videoend":
+                foreach (UnityEngine.Video.VideoPlayer p in UnityEngine.Object.FindObjectsOfType(typeof(UnityEngine.Video.VideoPlayer)))
+                    if (p.isPlaying) p.EndVideo();
+                break;
             case "":
                 break;
             default:
-                Console.WriteLine("commands: screen, tap X Y, tap LABEL, wait SECONDS, quit");
+                Console.WriteLine("commands: screen, tap X Y, tap LABEL, type TEXT, done, cancel, accel X Y Z, "
+                    + "track TARGET STATUS, videoend, wait SECONDS, quit");
                 break;
         }
     }

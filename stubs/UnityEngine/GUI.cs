@@ -69,6 +69,8 @@ namespace UnityEngine
         internal static List<Control> drawing = new List<Control>();
         internal static List<Control> lastFrame = new List<Control>();
         private static Vector2? tap, pendingTap;
+        private static Rect? focus;
+        private static string typed;
 
         public static GUISkin skin { get; set; } = new GUISkin();
         public static Color backgroundColor { get; set; } = Color.white;
@@ -80,6 +82,16 @@ namespace UnityEngine
             drawing.Clear();
             lastFrame.Clear();
             tap = pendingTap = null;
+            focus = null;
+            typed = null;
+        }
+
+        /// <summary>Text for the text field a tap has focused; false when none has focus.</summary>
+        internal static bool Type(string text)
+        {
+            if (focus == null) return false;
+            typed = (typed ?? string.Empty) + text;
+            return true;
         }
 
         internal static void Tap(float x, float y)
@@ -111,7 +123,7 @@ namespace UnityEngine
         private static bool Record(string kind, Rect position, string text)
         {
             drawing.Add(new Control { kind = kind, rect = position, text = text });
-            return Hit(position);
+            return kind != "textfield" && Hit(position);
         }
 
         public static bool Button(Rect position, string text)
@@ -154,8 +166,15 @@ namespace UnityEngine
             Record("box", position, text);
         }
 
+        /// <summary>A tap inside focuses the field; typed text is added to the focused one.</summary>
         public static string TextField(Rect position, string text)
         {
+            if (Hit(position)) focus = position;
+            if (typed != null && focus.Equals(position))
+            {
+                text += typed;
+                typed = null;
+            }
             Record("textfield", position, text);
             return text;
         }

@@ -77,6 +77,19 @@ namespace UnityEngine
             return lines.ToArray();
         }
 
+        /// <summary>Typed text: to the open on-screen keyboard, else to the focused text field.
+        /// False when neither takes it.</summary>
+        public static bool Type(string text)
+        {
+            TouchScreenKeyboard k = TouchScreenKeyboard.current;
+            if (k != null && k.active && !k.done && !k.wasCanceled)
+            {
+                k.text += text;
+                return true;
+            }
+            return GUI.Type(text);
+        }
+
         /// <summary>A tap at a screen point, seen by the GUI in the next frame.</summary>
         public static void Tap(float x, float y)
         {
