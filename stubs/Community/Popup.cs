@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class Popup
 {
-    private static Popup popup;
+    internal static Popup popup;
     private bool open;
 
     public static Popup Instance

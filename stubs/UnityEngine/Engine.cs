@@ -33,6 +33,7 @@ namespace UnityEngine
             frameCount = 0;
             GUI.Reset();
             AudioSource.ResetMix();
+            Popup.popup = null;
             Networking.NetworkManager.Reset();
             DG.Tweening.DOTween.Clear();
         }
