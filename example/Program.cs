@@ -116,19 +116,11 @@ public static class Program
         MyNetworkManager manager = nm.AddComponent<MyNetworkManager>();
         manager.playerPrefab = Resources.Load("Prefabs/PlayerEntity") as GameObject;
         nm.AddComponent<PersistentBehaviour>();
-        if (scene == "EventServer" || scene == "LANServer")
-        {
-            nm.AddComponent<NetworkController_ES>();
-            return;
-        }
-        nm.AddComponent<NetworkController_Client>();
 
+        // Both scenes run the cue list, so both hold the camera and the video controls it uses.
         new GameObject("Main Camera").AddComponent<Camera>();
         GameObject canvas = new GameObject("Canvas");
         canvas.AddComponent<Canvas>();
-        GameObject title = new GameObject("ChooseEvt_Txt");
-        title.transform.SetParent(canvas.transform);
-        title.AddComponent<Text>().text = "Choose your event";
         foreach (string name in new[] { "Button_Close", "Button_PFS", "Button_PS" })
         {
             GameObject b = new GameObject(name);
@@ -136,6 +128,16 @@ public static class Program
             b.AddComponent<Image>().enabled = false;
             b.AddComponent<UnityEngine.UI.Button>().enabled = false;
         }
+        if (scene == "EventServer" || scene == "LANServer")
+        {
+            nm.AddComponent<NetworkController_ES>();
+            return;
+        }
+        nm.AddComponent<NetworkController_Client>();
+
+        GameObject title = new GameObject("ChooseEvt_Txt");
+        title.transform.SetParent(canvas.transform);
+        title.AddComponent<Text>().text = "Choose your event";
 
         GameObject arCamera = new GameObject("ARCamera");
         arCamera.AddComponent<VuforiaBehaviour>();

@@ -44,7 +44,7 @@ public class AdditiveSynthesis : Instrument {
 
           if (channels == 2) data[i + 1] = data[i];
 
-          if (myPhase[j] > (Math.PI * 2)) myPhase[j] = 0;
+          if (myPhase[j] > (Math.PI * 2)) myPhase[j] -= Math.PI * 2;
         }
       }
     }

@@ -46,8 +46,8 @@ public class FMSynthesis : Instrument {
 
         if (channels == 2) data[i + 1] = data[i];
 
-        if (myPhase[0] > (Math.PI * 2)) myPhase[0] = 0;
-        if (myPhase[1] > (Math.PI * 2)) myPhase[1] = 0;
+        if (myPhase[0] > (Math.PI * 2)) myPhase[0] -= Math.PI * 2;
+        if (myPhase[1] > (Math.PI * 2)) myPhase[1] -= Math.PI * 2;
       }
     }
   }

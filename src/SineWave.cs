@@ -26,7 +26,7 @@ public class SineWave : Instrument {
 
         if (channels == 2) data[i + 1] = data[i];
 
-        if (phase > (Math.PI * 2)) phase = 0;
+        if (phase > (Math.PI * 2)) phase -= Math.PI * 2;
       }
     }
   }

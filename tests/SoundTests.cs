@@ -38,16 +38,17 @@ public class SoundTests : EngineTest
         return Enumerable.Range(first, last - first).Select(i => BitConverter.ToInt16(b, 44 + i * 4) / 32767f).ToArray();
     }
 
-    /// <summary>The strongest amplitude within 1% of a frequency: the generators reset their
-    /// phase to 0 each cycle, which lowers their pitch a little.</summary>
-    private static double At(float[] x, double freq)
+    /// <summary>The strongest amplitude within a share of a frequency: the sawtooth's period is
+    /// a whole number of samples, so its pitch is near, not at, the note's.</summary>
+    private static double Near(float[] x, double freq, double share = 0.01)
     {
         double best = 0;
-        for (double f = freq * 0.99; f <= freq * 1.01; f += 0.25) best = Math.Max(best, Bin(x, f));
+        for (double f = freq * (1 - share); f <= freq * (1 + share); f += 0.25) best = Math.Max(best, At(x, f));
         return best;
     }
 
-    private static double Bin(float[] x, double freq)
+    /// <summary>The amplitude of one frequency in the samples (a single-bin Fourier sum).</summary>
+    private static double At(float[] x, double freq)
     {
         double re = 0, im = 0;
         for (int i = 0; i < x.Length; i++)
@@ -79,7 +80,7 @@ public class SoundTests : EngineTest
         Assert.True(At(square, 600) < 0.02);
 
         float[] saw = Play("SawtoothWave", 400, "{}");
-        Assert.InRange(At(saw, 800) / At(saw, 400), 0.4, 0.6);
+        Assert.InRange(Near(saw, 800) / Near(saw, 400), 0.4, 0.6);
 
         float[] additive = Play("AdditiveSynthesis", 200, "{\"Harmonics\":[2,3],\"Amplitudes\":[0.5,0.25]}");
         Assert.InRange(At(additive, 400) / At(additive, 200), 0.45, 0.55);
