@@ -128,11 +128,6 @@ namespace UnityEngine
             Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         }
 
-        public Color[] GetPixels()
-        {
-            return (Color[])pixels.Clone();
-        }
-
         public void Apply()
         {
         }
