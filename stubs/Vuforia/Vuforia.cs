@@ -23,6 +23,17 @@ namespace Vuforia
             }
         }
 
+        /// <summary>Whether the AR camera runs; a change is written on the log.</summary>
+        public new bool enabled
+        {
+            get { return base.enabled; }
+            set
+            {
+                if (value != base.enabled) Debug.Log("[ar] Vuforia " + (value ? "on" : "off"));
+                base.enabled = value;
+            }
+        }
+
         private void Awake()
         {
             instance = this;
