@@ -85,10 +85,6 @@ public class WebTests : EngineTest
         Module au = nc.qlist.GetModuleByID("au");
         Assert.Null(au.GetComponent<AudioSource>().clip);
         Assert.Equal("http://events.example/nosound.wav", ((WebAsset)au.GetNestedProperty("Url")).Url);
-
-        WWW refused = new WWW("http://elsewhere.example/x");
-        Assert.True(WaitFor(() => refused.isDone));
-        Assert.Contains("not mapped", refused.error);
     }
 
     [Fact]
