@@ -43,7 +43,6 @@ namespace UnityEngine
         public static void Frame(float dt)
         {
             frameCount++;
-            Time.deltaTime = dt;
             Time.time += dt;
             MonoBehaviour[] live = Live().ToArray();
             foreach (MonoBehaviour b in live)
@@ -131,7 +130,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
     }
 
     public static class Debug
@@ -160,7 +158,7 @@ namespace UnityEngine
             Write("error: " + message);
         }
 
-        public static void LogException(Exception exception)
+        internal static void LogException(Exception exception)
         {
             Write("exception: " + exception);
         }

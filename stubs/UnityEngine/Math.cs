@@ -62,19 +62,9 @@ namespace UnityEngine
             return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         }
 
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            return (a - b).sqrMagnitude < 1e-10f;
-        }
-
-        public static bool operator !=(Vector3 a, Vector3 b)
-        {
-            return !(a == b);
-        }
-
         public override bool Equals(object other)
         {
-            return other is Vector3 && this == (Vector3)other;
+            return other is Vector3 && (this - (Vector3)other).sqrMagnitude < 1e-10f;
         }
 
         public override int GetHashCode()
@@ -124,7 +114,7 @@ namespace UnityEngine
             get { return new Quaternion(0, 0, 0, 1); }
         }
 
-        public static Quaternion operator *(Quaternion a, Quaternion b)
+        private static Quaternion Multiply(Quaternion a, Quaternion b)
         {
             return new Quaternion(
                 a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -144,7 +134,7 @@ namespace UnityEngine
             Quaternion qx = new Quaternion((float)Math.Sin(x * d), 0, 0, (float)Math.Cos(x * d));
             Quaternion qy = new Quaternion(0, (float)Math.Sin(y * d), 0, (float)Math.Cos(y * d));
             Quaternion qz = new Quaternion(0, 0, (float)Math.Sin(z * d), (float)Math.Cos(z * d));
-            return qy * qx * qz;
+            return Multiply(Multiply(qy, qx), qz);
         }
 
         public Vector3 eulerAngles
@@ -204,7 +194,7 @@ namespace UnityEngine
             get { return new Color(1, 1, 1, 1); }
         }
 
-        public static Color Lerp(Color x, Color y, float t)
+        internal static Color Lerp(Color x, Color y, float t)
         {
             t = Mathf.Clamp01(t);
             return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
@@ -228,7 +218,7 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public bool Contains(Vector2 point)
+        internal bool Contains(Vector2 point)
         {
             return point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
         }
@@ -251,7 +241,7 @@ namespace UnityEngine
             return (float)Math.Ceiling(f);
         }
 
-        public static float Clamp01(float value)
+        internal static float Clamp01(float value)
         {
             return value < 0 ? 0 : value > 1 ? 1 : value;
         }

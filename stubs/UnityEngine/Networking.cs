@@ -137,7 +137,6 @@ namespace UnityEngine.Networking
 
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
 
@@ -254,7 +253,7 @@ namespace UnityEngine.Networking
         public void Handle(NetworkConnection conn, short msgType, byte[] payload)
         {
             NetworkMessageDelegate h;
-            if (handlers.TryGetValue(msgType, out h)) h(new NetworkMessage { msgType = msgType, conn = conn, reader = new NetworkReader(payload) });
+            if (handlers.TryGetValue(msgType, out h)) h(new NetworkMessage { conn = conn, reader = new NetworkReader(payload) });
         }
 
         public void Dispatch()
@@ -410,7 +409,7 @@ namespace UnityEngine.Networking
         internal readonly Handlers handlers = new Handlers();
         internal NetworkConnection toServer;
 
-        public bool isConnected
+        internal bool isConnected
         {
             get { return toServer != null; }
         }

@@ -23,7 +23,7 @@ namespace UnityEngine.Events
             listeners.Clear();
         }
 
-        public void Invoke()
+        internal void Invoke()
         {
             foreach (UnityAction a in listeners.ToArray()) a();
         }

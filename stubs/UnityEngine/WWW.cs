@@ -40,7 +40,7 @@ namespace UnityEngine
             task = Fetch(url, form);
         }
 
-        public bool isDone
+        internal bool isDone
         {
             get { return task.IsCompleted; }
         }
