@@ -129,7 +129,7 @@ public class NetworkTests : EngineTest
             Assert.True(es.CALCULATING_IMAGE_PROJECTION);
 
             Run(7.5f);
-            Assert.True(WaitFor(() => two.Count(MyMsgType.NormVector) == 1));
+            Assert.True(WaitFor(() => one.Count(MyMsgType.NormVector) == 1 && two.Count(MyMsgType.NormVector) == 1));
             Assert.False(es.CALCULATING_IMAGE_PROJECTION);
             Assert.Equal(new[] { "100", "50" }, one.Got<DataStorePutMessage>(MyMsgType.DataStorePut).Where(m => m.dsKey.StartsWith("normalizedVectorInt")).Select(m => m.dsValue));
             Assert.Equal(new[] { "0", "50" }, two.Got<DataStorePutMessage>(MyMsgType.DataStorePut).Where(m => m.dsKey.StartsWith("normalizedVectorInt")).Select(m => m.dsValue));

@@ -60,7 +60,7 @@ public class ShowTests : EngineTest
                 Assert.True(WaitFor(() => serverSaid("2 conn(s)") || Send(server, "screen")));
 
                 Send(server, "tap open list");
-                WaitFor(() => false, 0.3f);
+                Assert.True(WaitFor(() => serverSaid("\"1 red\"") || Send(server, "screen")));
                 Send(server, "tap 1 red");
                 Assert.True(WaitFor(() => nc.qlist.lastExecutedSyncpoint == 1 && Array.Exists(Engine.DescribeScreen(), l => l.StartsWith("renderer RedPlane"))));
 
