@@ -549,13 +549,12 @@ public class NetworkController_ES : NetworkBehaviour {
         // wait to be sure that the clients have sent the vectors (wait due to server in China / clients in US, etc
         yield return new WaitForSeconds(RECOGNITION_LATENCY_FACTOR);
        
-        // Clients without datastoreKey throw KeyNotFoundException on the log line, before the
-        // check below runs. Zero vectors "{0,0,0}" are left out.
+        // Clients without datastoreKey and zero vectors "{0,0,0}" are left out.
         foreach(int k in clientValues.Keys)
         {
-            DebugConsole.Log("A) Server's clientValues " + k + ":" + clientValues[k][datastoreKey]);    
             if(clientValues[k].ContainsKey("rawRecoVector_"+indx) && clientValues[k][datastoreKey] != "{0,0,0}")
             {
+                DebugConsole.Log("A) Server's clientValues " + k + ":" + clientValues[k][datastoreKey]);    
                 initialVectors[k] = (Vector3)DataUtilities.Parse(string.Empty, JSONNode.Parse(clientValues[k][datastoreKey]));
             }
         }

@@ -138,6 +138,26 @@ public class NetworkTests : EngineTest
     }
 
     [Fact]
+    public void AClientWithOtherValuesButNoVectorIsLeftOutOfTheProjection()
+    {
+        RawPeer one, two;
+        NetworkController_ES es = StartServer(out one, out two);
+        using (one)
+        using (two)
+        {
+            one.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "vote", dsValue = "yes" });
+            Assert.True(WaitFor(() => two.Count(MyMsgType.DataStorePut) == 1));
+            two.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "rawRecoVector_1", dsValue = "[1,0,1]" });
+            Assert.True(WaitFor(() => two.Count(MyMsgType.DataStorePut) == 2));
+
+            Run(7.5f);
+            Assert.True(WaitFor(() => two.Count(MyMsgType.NormVector) == 1));
+            Assert.False(es.CALCULATING_IMAGE_PROJECTION);
+            Assert.Equal(0, one.Count(MyMsgType.NormVector));
+        }
+    }
+
+    [Fact]
     public void ClientRunsWhatTheServerSendsRelaysItsButtonAndRunsSyncpoint3OnDisconnect()
     {
         TcpListener fake = new TcpListener(IPAddress.Loopback, 0);
