@@ -53,7 +53,10 @@ namespace UnityEngine.Networking.Match
 
         private static void Write(MatchInfoSnapshot m, int pid)
         {
-            File.WriteAllLines(FileOf(m.networkId), new[] { m.name, m.port.ToString(), m.currentSize.ToString(), m.maxSize.ToString(), pid.ToString() });
+            // written aside and moved in, so a process listing the matches never reads half a file
+            string part = FileOf(m.networkId) + "." + pid;
+            File.WriteAllLines(part, new[] { m.name, m.port.ToString(), m.currentSize.ToString(), m.maxSize.ToString(), pid.ToString() });
+            File.Move(part, FileOf(m.networkId), true);
         }
 
         private static List<MatchInfoSnapshot> All()
