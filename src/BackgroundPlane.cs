@@ -17,7 +17,6 @@ public class BackgroundPlane : Plane {
     // Keeps one instance of the plane, and that becomes the object used for colour and transform
     // queries.
     activeGameObject = this.RemoveDuplicates();
-    this.EnableWithoutTransitions();
     this.InitializePlaneWithColor();
   }
 

@@ -23,8 +23,8 @@ public class FMSynthesis : Instrument {
     Frequency = f;
     Gain = g;
     modFreq = e["ModulatorFrequency"].AsFloat;
-    modDepth = e["ModulatorDepth"].AsFloat;
-    ModulationDepth = modDepth;
+    modDepth = 0;
+    ModulationDepth = e["ModulatorDepth"].AsFloat;
     myInc = new double[2];
     myPhase = new double[2];
 

@@ -182,8 +182,7 @@ public class Morph : Module
     }
 
 	/// <summary>
-	/// needsDBValue keeps only the result of the last key checked, so an earlier datastore-backed
-	/// key can be overwritten by a later one.
+	/// needsDBValue is set once any key reads the datastore.
 	/// </summary>
 	protected override void Initialize(JSONNode module)
     {
@@ -193,7 +192,7 @@ public class Morph : Module
 		foreach (var key in DataUtilities.GetAttributeKeys(parameters, "params"))
         {
             
-			needsDBValue = DataUtilities.CheckForDatastoreValue(parameters["params"][key]);
+			needsDBValue = needsDBValue || DataUtilities.CheckForDatastoreValue(parameters["params"][key]);
 			AddMorphItem (key, DataUtilities.Parse (key, parameters ["params"][key]));
         }
 	}

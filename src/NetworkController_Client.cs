@@ -227,10 +227,10 @@ public class NetworkController_Client : NetworkBehaviour {
                     }
                     else {
                         if (height > width) {
-                            r = new Rect(width / 2 - eventServer.images[0].width / 2, height / (events.Count * 2) - eventServer.images[0].height / events.Count + y * (height / events.Count) + (height) * 0.1f, eventServer.images[0].width, eventServer.images[0].height);
+                            r = new Rect(width / 2 - eventServer.images[0].width / 2, height / (events.Count * 2) - eventServer.images[0].height / 2 + y * (height / events.Count) + (height) * 0.1f, eventServer.images[0].width, eventServer.images[0].height);
                         }
                         else {
-                            r = new Rect((width / (events.Count * 2) - eventServer.images[0].width / events.Count + y * (width / events.Count)), height / 2 - eventServer.images[0].height / 2, eventServer.images[0].width, eventServer.images[0].height);
+                            r = new Rect((width / (events.Count * 2) - eventServer.images[0].width / 2 + y * (width / events.Count)), height / 2 - eventServer.images[0].height / 2, eventServer.images[0].width, eventServer.images[0].height);
                         }
                     }
 

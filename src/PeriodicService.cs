@@ -64,9 +64,7 @@ public abstract class PeriodicService : Service
 	/// <param name="data">the data that the delegate will pass along</param>
 	public virtual void Notify( ServiceData data )
 	{
-		// The list must not change while this loop runs. Adding or removing a module from inside a
-		// callback throws InvalidOperationException.
-		foreach( Notification method in attachedNotifications )
+		foreach( Notification method in attachedNotifications.ToArray() )
 		{
 			method( data );
 		}

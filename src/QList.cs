@@ -111,29 +111,19 @@ public class QList : MonoBehaviour
             return;
         }
 
-        Syncpoint previous = shown;
-        lastExecutedSyncpoint = index;
-        shown = syncpoints[index];
-        StartCoroutine(Run(previous, shown));
-    }
-
-    // Hiding and the start come after a first yield, so a caller that is notifying never sees its
-    // listeners change under it.
-    private IEnumerator Run(Syncpoint previous, Syncpoint next)
-    {
-        yield return null;
-
         if (running != null)
         {
             StopCoroutine(running);
         }
-        if (previous != null)
+        if (shown != null)
         {
-            previous.Hide();
+            shown.Hide();
         }
 
-        next.Enable();
-        running = StartCoroutine(next.Execute());
+        lastExecutedSyncpoint = index;
+        shown = syncpoints[index];
+        shown.Enable();
+        running = StartCoroutine(shown.Execute());
     }
 
     public void disableSyncpoints()

@@ -26,6 +26,8 @@ class SimpleAccelerometer : Module
 
     protected int throttle;
     private int cntr;
+    // the reset that is waiting to return the count to 1
+    private Coroutine pendingReset;
 
     protected override void Initialize(JSONNode module)
     {
@@ -81,7 +83,11 @@ class SimpleAccelerometer : Module
             {
                 cntr++;
 
-                StopCoroutine(ResetCounter());
+                if (pendingReset != null)
+                {
+                    StopCoroutine(pendingReset);
+                    pendingReset = null;
+                }
 
                 Debug.Log("SHAKE!!! " + cntr + " % " + throttle + "==" + cntr % throttle);
                     
@@ -119,11 +125,9 @@ class SimpleAccelerometer : Module
                     }
                 }
 
-            } else if (cntr != 1)
+            } else if (cntr != 1 && pendingReset == null)
             {
-                // Every calm frame while a count is pending starts another coroutine that returns
-                // the count to 1 after resetTime seconds.
-                StartCoroutine(ResetCounter());
+                pendingReset = StartCoroutine(ResetCounter());
             }
         }
     }
@@ -132,6 +136,7 @@ class SimpleAccelerometer : Module
     {
         yield return new WaitForSeconds(resetTime);
         cntr = 1;
+        pendingReset = null;
     }
 
 

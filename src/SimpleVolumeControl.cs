@@ -44,6 +44,7 @@ public class SimpleVolumeControl : ServiceModule {
       currVolume = (m as NoteSequence).Volume;
       break;
     case "AudioPlay":
+    case "RandomAudio":
       currVolume = (m as AudioPlay).Volume;
       break;
     default:

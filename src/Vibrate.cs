@@ -15,7 +15,7 @@ public class Vibrate : Module
 
     /// <summary>
     /// Vibrates NumberOfVibrations times, 0.7 s apart; zero or a negative count gives no vibration.
-    /// With Loop set, a fresh run starts after each pass, so it keeps repeating.
+    /// With Loop set, a fresh run starts after each pass, until hidden.
     /// </summary>
     public override IEnumerator Execute()
     {
@@ -33,6 +33,7 @@ public class Vibrate : Module
 
     public override void SetInvisible()
     {
+        StopAllCoroutines();
     }
 
     public override JSONClass SerializeParams()

@@ -53,35 +53,42 @@ public class DeviceTests : EngineTest
     public void ShakesCountTowardsTheThrottleWithinResetTime()
     {
         QList q = LoadSyncpoints(
-            "{\"type\":\"SimpleAccelerometer\",\"params\":{\"shakeThreshold\":1,\"throttle\":3,\"resetTime\":0.5,\"callbackSP\":\"sp1\"}}",
+            "{\"type\":\"SimpleAccelerometer\",\"params\":{\"shakeThreshold\":1,\"throttle\":4,\"resetTime\":0.5,\"callbackSP\":\"sp1\"}}",
             "{\"type\":\"DatastorePut\",\"params\":{\"datastoreKey\":\"shaken\",\"datastoreValue\":\"yes\"}}");
         q.Execute(0);
         Run(0.1f);
 
-        // Two shakes further apart than resetTime do not reach the throttle; two within it do.
-        Shake(5);
-        Run(1.2f);
-        Shake(5);
-        Run(1.2f);
+        // Shakes further apart than resetTime do not reach the throttle; three each within it of
+        // the last do, though the first and the third are further apart.
+        for (int i = 0; i < 3; i++)
+        {
+            Shake(5);
+            Run(0.7f);
+        }
         Assert.Null(q.ServiceManager.Datastore.Get("shaken"));
 
-        Shake(5);
-        Run(0.2f);
-        Shake(5);
-        Run(0.2f);
+        for (int i = 0; i < 3; i++)
+        {
+            Shake(5);
+            Run(0.35f);
+        }
         Assert.Equal("yes", (string)q.ServiceManager.Datastore.Get("shaken"));
         Assert.Equal(0, q.lastExecutedSyncpoint);
         Input.acceleration = Vector3.zero;
     }
 
     [Fact]
-    public void VibrateRepeatsWhenLoopingAndWebPagesOpen()
+    public void VibrateRepeatsWhenLoopingUntilHiddenAndWebPagesOpen()
     {
         QList q = LoadSyncpoints("{\"type\":\"Vibrate\",\"loop\":true,\"params\":{\"NumberOfVibrations\":2}}," +
-            "{\"type\":\"OpenWebPage\",\"params\":{\"URL\":\"http://events.example/more\"}}");
+            "{\"type\":\"OpenWebPage\",\"params\":{\"URL\":\"http://events.example/more\"}}", "");
         q.Execute(0);
         Run(3f);
         Assert.InRange(Count("[device] Vibrate"), 4, 5);
+        int before = Count("[device] Vibrate");
+        q.Execute(1);
+        Run(2f);
+        Assert.Equal(before, Count("[device] Vibrate"));
         Assert.Equal(1, Count("[device] OpenURL http://events.example/more"));
     }
 

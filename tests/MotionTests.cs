@@ -66,14 +66,15 @@ public class MotionTests : EngineTest
     [Fact]
     public void VolumeControlStepsByTenthsAndSkipsStepsOutsideZeroToOne()
     {
-        QList q = LoadSyncpoints("{\"type\":\"AudioPlay\",\"id\":\"ap\",\"params\":{\"Volume\":0.5}}," +
-            "{\"type\":\"SimpleVolumeControl\",\"params\":{\"serviceName\":\"Datastore\",\"Time\":0.2,\"targets\":[{\"id\":\"ap\",\"params\":{\"Volume\":\"v1\"}}]}}");
+        QList q = LoadSyncpoints("{\"type\":\"AudioPlay\",\"id\":\"ap\",\"params\":{\"Volume\":0.5}},{\"type\":\"RandomAudio\",\"id\":\"ra\",\"params\":{\"Volume\":0.5}}," +
+            "{\"type\":\"SimpleVolumeControl\",\"params\":{\"serviceName\":\"Datastore\",\"Time\":0.2,\"targets\":[{\"id\":\"ap\",\"params\":{\"Volume\":\"v1\"}},{\"id\":\"ra\",\"params\":{\"Volume\":\"v1\"}}]}}");
         AudioPlay ap = (AudioPlay)q.GetModuleByID("ap");
-        SimpleVolumeControl svc = (SimpleVolumeControl)q.syncpoints[0].modules[1];
+        SimpleVolumeControl svc = (SimpleVolumeControl)q.syncpoints[0].modules[2];
 
         svc.Receive(new ServiceData(JSON.Parse("[0, 1.2]")));
         Run(0.3f);
         Assert.Equal(0.7f, ap.Volume, 3);
+        Assert.Equal(0.7f, ((RandomAudio)q.GetModuleByID("ra")).Volume, 3);
         svc.Receive(new ServiceData(JSON.Parse("[0, 4]")));
         Run(0.3f);
         Assert.Equal(0.7f, ap.Volume, 3);

@@ -147,7 +147,7 @@ public class NetworkTests : EngineTest
         {
             one.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "vote", dsValue = "yes" });
             Assert.True(WaitFor(() => two.Count(MyMsgType.DataStorePut) == 1));
-            two.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "rawRecoVector_1", dsValue = "[1,0,1]" });
+            two.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "rawRecoVector_1", dsValue = "{1,0,1}" });
             Assert.True(WaitFor(() => two.Count(MyMsgType.DataStorePut) == 2));
 
             Run(7.5f);

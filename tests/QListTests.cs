@@ -58,6 +58,7 @@ public class QListTests : EngineTest
             "{\"type\":\"BackgroundPlane\",\"id\":\"bg2\",\"params\":{\"color\":[false,0,1,0,1]}}");
         Module bg = q.GetModuleByID("bg"), bg2 = q.GetModuleByID("bg2");
         Assert.True(Shown(q, "bg"));
+        Assert.False(bg2.gameObject.activeSelf);
         Assert.Equal("BackgroundPlaneDuplicate", bg2.Label);
         Assert.Same(bg.GetComponent<Renderer>().material, bg2.GetBaseProperty("color"));
 
@@ -66,6 +67,7 @@ public class QListTests : EngineTest
         q.Execute(1);
         Run(0.1f);
         Assert.False(bg.gameObject.activeSelf);
+        Assert.True(Shown(q, "bg2"));
         q.Execute(0);
         Run(0.1f);
         Assert.True(Shown(q, "bg"));
@@ -141,12 +143,15 @@ public class QListTests : EngineTest
         Assert.Equal(1, q.lastExecutedSyncpoint);
         Assert.Equal("yes", (string)q.ServiceManager.Datastore.Get("ran"));
         Assert.Equal(Vector3.zero, q.GetModuleByID("p").transform.position);
+        Assert.Equal(0, Count("exception:"));
     }
 
     [Fact]
     public void DatastoreValuesAddOrMultiplyAndColoursFollowThemAtExecute()
     {
-        QList q = LoadSyncpoints("{\"type\":\"Plane\",\"id\":\"p\",\"params\":{\"color\":[false,\"DS::lvl|0.02\",0,0,1]}}");
+        QList q = LoadSyncpoints("{\"type\":\"Plane\",\"id\":\"p\",\"params\":{\"color\":[false,\"DS::lvl|0.02\",0,0,1]}}," +
+            "{\"type\":\"Plane\",\"id\":\"m\",\"params\":{\"color\":[false,0,0,0,1]}},{\"type\":\"Morph\",\"params\":{\"id\":\"m\",\"Time\":0.1," +
+            "\"params\":{\"color\":[false,\"DS::lvl|0.01\",0,0,1],\"position\":[1,1,1]}}}");
         DatastoreService ds = q.ServiceManager.Datastore;
         ds.Put("lvl", "50");
         Assert.Equal(50.1f, DataUtilities.GetFloatWithDSCheck("DS::lvl|+0.1"), 3);
@@ -157,6 +162,8 @@ public class QListTests : EngineTest
         q.Execute(0);
         Run(0.1f);
         Assert.Equal(1f, q.GetModuleByID("p").GetComponent<Renderer>().material.color.r, 3);
+        Run(0.2f);
+        Assert.Equal(0.5f, q.GetModuleByID("m").GetComponent<Renderer>().material.color.r, 3);
     }
 
     [Fact]

@@ -16,9 +16,11 @@ public class ShowTests : EngineTest
         string web = TempFolder(), home = TempFolder();
         File.WriteAllBytes(Path.Combine(web, "ev.png"), WebTests.Png(640, 360));
         File.WriteAllBytes(Path.Combine(web, "gone.png"), WebTests.Png(640, 360));
+        File.WriteAllBytes(Path.Combine(web, "later.png"), WebTests.Png(640, 360));
         File.WriteAllText(Path.Combine(web, "events.txt"),
             "Ev|||http://events.example/show.json|||http://events.example/ev.png" + Environment.NewLine +
-            "Gone|||http://events.example/show.json|||http://events.example/gone.png" + Environment.NewLine);
+            "Gone|||http://events.example/show.json|||http://events.example/gone.png" + Environment.NewLine +
+            "Later|||http://events.example/show.json|||http://events.example/later.png" + Environment.NewLine);
         File.WriteAllText(Path.Combine(web, "show.json"), "{\"syncpoints\":[" +
             "{\"label\":\"intro\",\"modules\":[{\"type\":\"DatastorePut\",\"params\":{\"datastoreKey\":\"seen\",\"datastoreValue\":\"intro\"}}]}," +
             "{\"label\":\"red\",\"modules\":[{\"type\":\"Plane\",\"id\":\"red\",\"label\":\"RedPlane\",\"params\":{\"color\":[false,1,0,0,1]}}]}," +
@@ -50,6 +52,8 @@ public class ShowTests : EngineTest
                 Program.BuildScene("Client");
                 NetworkController_Client nc = GameObject.Find("NetworkManager").GetComponent<NetworkController_Client>();
                 Assert.True(WaitFor(() => Array.Exists(Engine.DescribeScreen(), l => l.Contains("gone.png 576x324"))));
+                // Three images, each centred in its third of the screen.
+                Assert.True(WaitFor(() => Array.Exists(Engine.DescribeScreen(), l => l.Contains("[72,913.2 576x324]"))));
 
                 Assert.True(Engine.Tap("gone.png"));
                 Assert.True(WaitFor(() => Array.Exists(Engine.DescribeScreen(), l => l.Contains("\"NO SERVER AVAILABLE\""))));

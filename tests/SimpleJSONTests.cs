@@ -26,6 +26,8 @@ public class SimpleJSONTests : EngineTest
         JSONNode again = JSON.Parse(root.ToString());
         Assert.Equal(root.ToString(), again.ToString());
         Assert.Equal(root.ToString(), JSON.Parse(root.ToString("")).ToString());
+        // Members without a key, as the clients' vectors {x,y,z} come, are kept and read by index.
+        Assert.Equal(0.1f, JSON.Parse("{0.2, 0.1, 1}")[1].AsFloat);
 
         // Through the project's own callers: the module and its parameters.
         QList q = Load(again.ToString());

@@ -60,12 +60,12 @@ public class SoundTests : EngineTest
         return 2 * Math.Sqrt(re * re + im * im) / x.Length;
     }
 
-    private float[] Play(string type, float freq, string extras)
+    private float[] Play(string type, float freq, string extras, float from = 0.4f, float to = 1.2f)
     {
         QList q = LoadSyncpoints(Sequence(type, freq, extras));
         q.Execute(0);
         Run(1.3f);
-        return Heard(0.4f, 1.2f);
+        return Heard(from, to);
     }
 
     [Fact]
@@ -102,6 +102,10 @@ public class SoundTests : EngineTest
         Assert.True(At(fm, 500) > 0.05);
         Assert.True(At(fm, 400) > 0.03 && At(fm, 600) > 0.03);
         Assert.True(At(fm, 550) < 0.01 && At(fm, 450) < 0.01);
+
+        // The depth sweep starts from 0: no wide-band burst at the onset.
+        float[] onset = Play("FMSynthesis", 500, "{\"ModulatorFrequency\":100,\"ModulatorDepth\":200}", 0f, 0.15f);
+        Assert.True(new[] { 2000, 5000, 10000, 15000 }.All(f => At(onset, f) < 0.005));
     }
 
     [Fact]
@@ -122,7 +126,7 @@ public class SoundTests : EngineTest
         }
         // Attack to the volume 0.8 in 0.2 s, then decay to the sustain level 0.5 of it in 0.2 s.
         Assert.Contains(volumes.Take(25), v => Math.Abs(v - 0.8f) < 0.01f);
-        Assert.All(volumes.Take(15), v => Assert.True(v >= 0.79f));
+        Assert.True(volumes[0] < 0.4f && volumes[0] < volumes[5] && volumes[5] < volumes[10] && volumes[10] < volumes[14]);
         Assert.InRange(volumes[32], 0.41f, 0.7f);
         Assert.All(volumes.Skip(45), v => Assert.Equal(0.4f, v, 3));
         Run(0.3f);
@@ -158,10 +162,11 @@ public class SoundTests : EngineTest
         Run(0.05f);
         Assert.True(first.isPlaying);
 
-        // The callback syncpoint runs as the sequence starts.
+        // The callback syncpoint runs as the sequence starts, and the sequence's own note sounds.
         q.Execute(1);
         Run(0.1f);
         Assert.Equal(2, q.lastExecutedSyncpoint);
         Assert.Equal("ran", (string)q.ServiceManager.Datastore.Get("side"));
+        Assert.True(((NoteSequence)q.syncpoints[1].modules[0]).noteEvents[0].note.GetComponent<AudioSource>().isPlaying);
     }
 }

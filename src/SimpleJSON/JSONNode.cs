@@ -159,11 +159,13 @@ namespace SimpleJSON {
 				if (pos < s.Length && s[pos] == '}') { pos++; return obj; }
 				while (true) {
 					SkipSpace(s, ref pos);
-					if (pos >= s.Length || s[pos] != '\"')
-						throw new FormatException("JSON Parse: key expected at " + pos);
-					string key = ParseString(s, ref pos);
-					SkipSpace(s, ref pos);
-					Expect(s, ref pos, ':');
+					// a member without a key is added as JSONClass.Add does with an empty key
+					string key = string.Empty;
+					if (pos < s.Length && s[pos] == '\"') {
+						key = ParseString(s, ref pos);
+						SkipSpace(s, ref pos);
+						Expect(s, ref pos, ':');
+					}
 					obj.Add(key, ParseValue(s, ref pos));
 					SkipSpace(s, ref pos);
 					if (pos < s.Length && s[pos] == ',') { pos++; continue; }

@@ -166,7 +166,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Loads from the Resources folder next to the build: a .prefab text names one component type
-    /// a line; .guiskin, .ttf, .mat and .png files are placeholders of their asset type.
+    /// a line, with the property values its clones start from (e.g. volume=0); .guiskin, .ttf, .mat and .png files are placeholders of their asset type.
     /// </summary>
     public static class Resources
     {
@@ -197,9 +197,9 @@ namespace UnityEngine
                     GameObject prefab = new GameObject(Path.GetFileNameWithoutExtension(file), true);
                     foreach (string line in File.ReadAllLines(file))
                     {
-                        string typeName = line.Trim();
-                        if (typeName.Length == 0 || typeName.StartsWith("#")) continue;
-                        prefab.AddComponent(FindType(typeName));
+                        string[] words = line.Trim().Split(' ');
+                        if (words[0].Length == 0 || words[0].StartsWith("#")) continue;
+                        prefab.AddComponent(FindType(words[0])).settings = words.Skip(1).ToArray();
                     }
                     return prefab;
                 case ".guiskin":

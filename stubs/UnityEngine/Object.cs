@@ -247,7 +247,8 @@ namespace UnityEngine
             return null;
         }
 
-        // A copy with fresh components of the same types; their Awake runs once all are added.
+        // A copy with fresh components of the same types and the prefab's stated values; their
+        // Awake runs once all are added.
         internal GameObject Clone()
         {
             GameObject clone = new GameObject(name + "(Clone)");
@@ -258,7 +259,7 @@ namespace UnityEngine
             clone.transform.localScale = transform.localScale;
             foreach (Component c in components)
             {
-                if (!(c is Transform)) clone.AddComponent(c.GetType());
+                if (!(c is Transform)) clone.AddComponent(c.GetType()).Take(c.settings);
             }
             clone.SetActive(active);
             return clone;
@@ -290,6 +291,17 @@ namespace UnityEngine
     {
         internal GameObject owner;
         internal bool awoken;
+        // property values a prefab's text states for this component, as "name=value"
+        internal string[] settings = new string[0];
+
+        internal void Take(string[] values)
+        {
+            foreach (string[] kv in values.Select(v => v.Split('=')))
+            {
+                PropertyInfo p = GetType().GetProperty(kv[0]);
+                p.SetValue(this, Convert.ChangeType(kv[1], p.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+            }
+        }
 
         public GameObject gameObject
         {
@@ -429,6 +441,8 @@ namespace UnityEngine
                 owner.coroutines.Remove(this);
                 return;
             }
+            // stopped from inside its own step: it ends here, at its yield
+            if (done) return;
             object y = routine.Current;
             resumeFrame = Engine.frameCount + 1;
             resumeTime = 0;
