@@ -25,6 +25,14 @@ public class PlayerNetworkEntity : NetworkBehaviour
     }
 
     /// <summary>
+    /// The local player goes by the name that the modules relaying through it look for.
+    /// </summary>
+    public override void OnStartLocalPlayer()
+    {
+        gameObject.name = "PlayerEntity";
+    }
+
+    /// <summary>
     /// Every client, the server's own local one too, executes the syncpoint.
     /// </summary>
     public void CallRpcCueSyncpoint(int syncpoint)

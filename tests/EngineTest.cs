@@ -50,9 +50,11 @@ public abstract class EngineTest : IDisposable
         return Load("{\"syncpoints\":[" + string.Join(",", sps) + "]}");
     }
 
+    /// <summary>Runs frames of 1/60 s until the seconds have passed on the engine clock.</summary>
     protected static void Run(float seconds)
     {
-        Engine.Run(seconds);
+        float end = Time.time + seconds;
+        while (Time.time < end) Engine.Frame(1f / 60f);
     }
 
     /// <summary>Runs frames in real time until the condition holds or the seconds pass.</summary>

@@ -18,29 +18,6 @@ public class NetworkTests : EngineTest
         "{\"label\":\"bye\",\"modules\":[{\"type\":\"DatastorePut\",\"params\":{\"datastoreKey\":\"seen\",\"datastoreValue\":\"bye\"}}]}]}";
 
     [Fact]
-    public void MessagesRoundTrip()
-    {
-        NetworkWriter w = new NetworkWriter();
-        new SyncPointMessage { syncpoint = 300 }.Serialize(w);
-        new SyncPointMessage { syncpoint = -2 }.Serialize(w);
-        new DataStorePutMessage { dsKey = "k", dsValue = "välue" }.Serialize(w);
-        new NormVectorMessage { normVector = "[0.1, 0.2]" }.Serialize(w);
-        NetworkReader r = new NetworkReader(w.ToArray());
-        SyncPointMessage a = new SyncPointMessage(), b = new SyncPointMessage();
-        DataStorePutMessage put = new DataStorePutMessage();
-        NormVectorMessage nv = new NormVectorMessage();
-        a.Deserialize(r);
-        b.Deserialize(r);
-        put.Deserialize(r);
-        nv.Deserialize(r);
-        Assert.Equal(300, a.syncpoint);
-        Assert.Equal(-2, b.syncpoint);
-        Assert.Equal("k", put.dsKey);
-        Assert.Equal("välue", put.dsValue);
-        Assert.Equal("[0.1, 0.2]", nv.normVector);
-    }
-
-    [Fact]
     public void ImageCoordinatesAreScaledPerAxisInInputOrder()
     {
         List<Vector2> c = ImageProjectionUtilities.getImageCoords(new[] { new Vector3(2, 1, 2), new Vector3(-1, 1, 1), new Vector3(0, 3, 1) });

@@ -11,8 +11,6 @@ namespace UnityEngine
 {
     public enum AudioDataLoadState
     {
-        Unloaded,
-        Loading,
         Loaded,
         Failed
     }

@@ -20,7 +20,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
         /// <summary>Drops every object and restarts the clock (between tests).</summary>
-        public static void Reset()
+        internal static void Reset()
         {
             foreach (GameObject go in objects.ToArray())
             {
@@ -65,13 +65,6 @@ namespace UnityEngine
             GUI.EndFrame();
             foreach (Object o in pendingDestroy.ToArray()) Object.DestroyImmediate(o);
             pendingDestroy.Clear();
-        }
-
-        /// <summary>Runs frames of dt until the given seconds have passed on the engine clock.</summary>
-        public static void Run(float seconds, float dt = 1f / 60f)
-        {
-            float end = Time.time + seconds;
-            while (Time.time < end) Frame(dt);
         }
 
         /// <summary>Sends Quit to every script, as the engine does when the player stops.</summary>
@@ -127,7 +120,7 @@ namespace UnityEngine
         }
     }
 
-    public static class Time
+    internal static class Time
     {
         public static float time { get; internal set; }
     }
@@ -137,7 +130,7 @@ namespace UnityEngine
         private static readonly object gate = new object();
 
         /// <summary>Every line the project logs, for the host and the tests to read.</summary>
-        public static event Action<string> Logged;
+        internal static event Action<string> Logged;
 
         private static void Write(string line)
         {

@@ -6,8 +6,7 @@ namespace UnityEngine
 {
     public class GUIContent
     {
-        public string text;
-        public Texture image;
+        internal string text;
 
         public GUIContent(string text)
         {
@@ -146,9 +145,9 @@ namespace UnityEngine
             return Button(position, image);
         }
 
-        public static bool Button(Rect position, GUIContent content, GUIStyle style)
+        internal static bool Button(Rect position, GUIContent content, GUIStyle style)
         {
-            return content.image != null ? Button(position, content.image) : Button(position, content.text);
+            return Button(position, content.text);
         }
 
         public static void Label(Rect position, string text)

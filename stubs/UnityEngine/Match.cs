@@ -12,23 +12,22 @@ namespace UnityEngine.Networking.Match
 {
     public enum NetworkID : ulong
     {
-        Invalid = ulong.MaxValue
     }
 
     public delegate void DataResponseDelegate<T>(bool success, string extendedInfo, T responseData);
 
     public class MatchInfo
     {
-        public string address;
-        public int port;
-        public NetworkID networkId;
+        internal string address;
+        internal int port;
+        internal NetworkID networkId;
     }
 
     public class MatchInfoSnapshot
     {
         public NetworkID networkId;
-        public string name;
-        public int port;
+        internal string name;
+        internal int port;
         public int currentSize;
         public int maxSize;
     }

@@ -80,15 +80,7 @@ namespace UnityEngine
 
     public struct Vector4
     {
-        public float x, y, z, w;
-
-        public Vector4(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
+        internal float x, y, z, w;
 
         public float this[int i]
         {
@@ -101,7 +93,7 @@ namespace UnityEngine
     {
         public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w)
+        internal Quaternion(float x, float y, float z, float w)
         {
             this.x = x;
             this.y = y;
@@ -128,7 +120,7 @@ namespace UnityEngine
             return Euler(euler.x, euler.y, euler.z);
         }
 
-        public static Quaternion Euler(float x, float y, float z)
+        internal static Quaternion Euler(float x, float y, float z)
         {
             double d = Math.PI / 360.0;
             Quaternion qx = new Quaternion((float)Math.Sin(x * d), 0, 0, (float)Math.Cos(x * d));
@@ -208,7 +200,8 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y, width, height;
+        public float x, y;
+        internal float width, height;
 
         public Rect(float x, float y, float width, float height)
         {

@@ -17,14 +17,11 @@ namespace UnityEngine
         RegistrationFailedGameName = 0,
         RegistrationFailedGameType = 1,
         RegistrationFailedNoServer = 2,
-        RegistrationSucceeded = 3,
-        HostListReceived = 4
+        RegistrationSucceeded = 3
     }
 
     public enum NetworkDisconnection
     {
-        LostConnection = 20,
-        Disconnected = 19
     }
 
     public static class Network
@@ -57,9 +54,8 @@ namespace UnityEngine.Networking
 {
     public class MsgType
     {
-        public const short Connect = 32;
         public const short Disconnect = 33;
-        public const short AddPlayer = 37;
+        internal const short AddPlayer = 37;
         public const short Highest = 47;
     }
 
@@ -81,7 +77,7 @@ namespace UnityEngine.Networking
         private readonly MemoryStream stream = new MemoryStream();
         private readonly BinaryWriter writer;
 
-        public NetworkWriter()
+        internal NetworkWriter()
         {
             writer = new BinaryWriter(stream, Encoding.UTF8);
         }
@@ -102,7 +98,7 @@ namespace UnityEngine.Networking
             } while (value != 0);
         }
 
-        public byte[] ToArray()
+        internal byte[] ToArray()
         {
             writer.Flush();
             return stream.ToArray();
@@ -113,7 +109,7 @@ namespace UnityEngine.Networking
     {
         private readonly BinaryReader reader;
 
-        public NetworkReader(byte[] buffer)
+        internal NetworkReader(byte[] buffer)
         {
             reader = new BinaryReader(new MemoryStream(buffer), Encoding.UTF8);
         }
@@ -138,7 +134,7 @@ namespace UnityEngine.Networking
     public class NetworkMessage
     {
         public NetworkConnection conn;
-        public NetworkReader reader;
+        internal NetworkReader reader;
 
         public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
         {
@@ -159,7 +155,7 @@ namespace UnityEngine.Networking
         internal Action<short, byte[]> deliver;
         internal TcpClient socket;
 
-        public bool Send(short msgType, MessageBase msg)
+        internal bool Send(short msgType, MessageBase msg)
         {
             NetworkWriter w = new NetworkWriter();
             msg.Serialize(w);
@@ -302,7 +298,7 @@ namespace UnityEngine.Networking
         }
 
         /// <summary>Accepts clients on 127.0.0.1 at the port; a second call keeps the first.</summary>
-        public static bool Listen(int serverPort)
+        internal static bool Listen(int serverPort)
         {
             if (listener != null) return true;
             try
@@ -470,6 +466,10 @@ namespace UnityEngine.Networking
 
     public class NetworkBehaviour : MonoBehaviour
     {
+        public virtual void OnStartLocalPlayer()
+        {
+        }
+
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
         {
             return false;
@@ -577,7 +577,7 @@ namespace UnityEngine.Networking
         internal void SpawnOwnPlayer()
         {
             GameObject player = (GameObject)Instantiate(playerPrefab);
-            player.name = "PlayerEntity";
+            foreach (NetworkBehaviour b in player.GetComponentsInChildren<NetworkBehaviour>(true)) b.OnStartLocalPlayer();
         }
 
         public virtual void OnStartServer()

@@ -138,11 +138,6 @@ namespace UnityEngine
             get { return ownTransform; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public bool activeSelf
         {
             get { return active; }
@@ -210,18 +205,13 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            return components.FirstOrDefault(type.IsInstanceOfType);
-        }
-
         public T GetComponentInChildren<T>()
         {
             T[] all = GetComponentsInChildren<T>(false);
             return all.Length > 0 ? all[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        internal T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
             Collect(found, includeInactive);
@@ -319,20 +309,9 @@ namespace UnityEngine
             set { owner.name = value; }
         }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         public T GetComponent<T>()
         {
             return owner.GetComponent<T>();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return owner.GetComponentInChildren<T>();
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -480,15 +459,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.routine == routine).ToArray())
-            {
-                c.done = true;
-                coroutines.Remove(c);
-            }
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             routine.done = true;
@@ -509,11 +479,6 @@ namespace UnityEngine
         public void CancelInvoke()
         {
             invokes.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            invokes.RemoveAll(i => i.method == methodName);
         }
 
         internal void RunCoroutines()

@@ -4,7 +4,6 @@ namespace UnityEngine.Video
 {
     public enum VideoRenderMode
     {
-        CameraFarPlane,
         CameraNearPlane
     }
 

@@ -46,7 +46,6 @@ namespace Vuforia
         {
             NOT_FOUND = -1,
             UNKNOWN = 0,
-            UNDEFINED = 1,
             DETECTED = 2,
             TRACKED = 3,
             EXTENDED_TRACKED = 4
