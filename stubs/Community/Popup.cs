@@ -21,7 +21,7 @@ public class Popup
         for (int i = 0; i < listContent.Length; i++)
         {
             Rect row = new Rect(position.x, position.y + (i + 1) * (position.height + 8), position.width, position.height + 8);
-            if (listContent[i] != null && GUI.Button(row, listContent[i], listStyle)) picked = i;
+            if (listContent[i] != null && GUI.Button(row, listContent[i].text, listStyle)) picked = i;
         }
         if (picked > -1) open = false;
         return picked;

@@ -163,7 +163,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Loads from the Resources folder next to the build: a .prefab text names one component type
-    /// a line, with the property values its clones start from (e.g. volume=0); .guiskin, .ttf, .mat and .png files are placeholders of their asset type.
+    /// a line, with the property values its clones start from (e.g. volume=0); .guiskin, .ttf,
+    /// .mat and .png files are placeholders of their asset type.
     /// </summary>
     public static class Resources
     {

@@ -145,11 +145,6 @@ namespace UnityEngine
             return Button(position, image);
         }
 
-        internal static bool Button(Rect position, GUIContent content, GUIStyle style)
-        {
-            return Button(position, content.text);
-        }
-
         public static void Label(Rect position, string text)
         {
             Record("label", position, text);
