@@ -166,8 +166,8 @@ public class DataUtilities
         else
         {
             // Every name not listed above, including position, rotation and localScale, is read as
-            // a Vector3.
-            return GetVector3Float(parameters.AsArray);
+            // a Vector3, from an array [x,y,z] or a keyless object {x,y,z}.
+            return GetVector3Float(parameters.AsArray ?? (JSONNode)parameters.AsObject);
         }
     }
 
@@ -405,7 +405,7 @@ public class DataUtilities
         throw new Exception("Cannot serialize data of type" + data.GetType().ToString());
     }
 
-    public static Vector3 GetVector3Float(JSONArray parameter)
+    public static Vector3 GetVector3Float(JSONNode parameter)
     {
         if (parameter == null)
         {

@@ -98,11 +98,11 @@ public class NetworkTests : EngineTest
         using (one)
         using (two)
         {
-            one.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "rawRecoVector_1", dsValue = "[1,0,1]" });
-            two.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "rawRecoVector_1", dsValue = "[-1,0,1]" });
+            one.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "rawRecoVector_1", dsValue = "{1,0,1}" });
+            two.Send(PlayerNetworkEntity.CmdDatastoreRelayMsg, new DataStorePutMessage { dsKey = "rawRecoVector_1", dsValue = "{-1,0,1}" });
             Assert.True(WaitFor(() => one.Count(MyMsgType.DataStorePut) == 2));
-            Assert.Equal("[1,0,1]", es.clientValues[1]["rawRecoVector_1"]);
-            Assert.Equal("[-1,0,1]", es.clientValues[2]["rawRecoVector_1"]);
+            Assert.Equal("{1,0,1}", es.clientValues[1]["rawRecoVector_1"]);
+            Assert.Equal("{-1,0,1}", es.clientValues[2]["rawRecoVector_1"]);
             Assert.True(es.CALCULATING_IMAGE_PROJECTION);
 
             Run(7.5f);
