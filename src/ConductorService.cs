@@ -7,6 +7,7 @@ using UnityEngine;
 class ConductorService : PeriodicService {
   private bool trigReady = false;
   private int secondIncrement = 0;
+  private int firedSecond = -1;
 
   void Awake() {
     this.ServiceName = "Conductor";
@@ -36,8 +37,9 @@ class ConductorService : PeriodicService {
         NotifyWrapper();
       }
       // Re-arms only on the following second, e.g. with increment 5 the trigger fires at :00 and
-      // re-arms at :01.
-      if (DateTime.Now.Second % this.secondIncrement == 1) {
+      // re-arms at :01; with increment 1 every second follows a firing one, so it re-arms once the
+      // second it fired in has passed.
+      if (DateTime.Now.Second % this.secondIncrement == 1 % this.secondIncrement && DateTime.Now.Second != this.firedSecond) {
         trigReady = true;
       }
     }
@@ -46,6 +48,7 @@ class ConductorService : PeriodicService {
   private void NotifyWrapper() {
     if (trigReady) {
       trigReady = false;
+      firedSecond = DateTime.Now.Second;
       Debug.Log("NotifyWrapper");
       SimpleJSON.JSONArray serviceDataArray = new SimpleJSON.JSONArray();
       serviceDataArray.Add(new SimpleJSON.JSONData("FIRE!"));

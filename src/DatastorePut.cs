@@ -30,6 +30,7 @@ class DatastorePut : Module
     {
         JSONClass output = new JSONClass();
         output.Add("datastoreKey", datastoreKey);
+        output.Add("datastoreValue", datastoreValue);
         return output;
     }
 

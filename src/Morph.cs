@@ -188,6 +188,8 @@ public class Morph : Module
     {
 		ShouldBeRunning = false;
 		Time = parameters["Time"].AsFloat;
+		morphItems.Clear();
+		morphMappings.Clear();
 
 		foreach (var key in DataUtilities.GetAttributeKeys(parameters, "params"))
         {

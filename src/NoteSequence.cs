@@ -91,12 +91,12 @@ public class NoteSequence : Module {
 
     }
 
-    // A loop period is the sum of note durations, not of onsets; notes of 1 s and 2 s restart the
-    // sequence after 3 s.
+    // A loop period ends where the last note ends, the largest onset plus duration; notes of 1 s at
+    // 0 s and of 2 s at 1 s restart the sequence after 3 s.
     float totOnset = 0f;
     foreach (NoteEvent ne in this.noteEvents) {
       this.StartCoroutine(this.PlayNote(ne));
-      totOnset += ne.duration;
+      totOnset = System.Math.Max(totOnset, ne.onset + ne.duration);
     }
     if (Loop) {
       yield return new WaitForSeconds(totOnset);

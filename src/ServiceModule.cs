@@ -107,10 +107,10 @@ public class ServiceModule : Morph
             JSONClass target = new JSONClass();
             // Each target is written back as its module id plus its stored parameter node.
             target.Add("id", new JSONData(moduleData.module.Id));
-            target.Add("params", moduleData.parameters);
+            target.Add("params", moduleData.parameters["params"]);
             module_targets.Add(target);
         }
-        json.Add("name", new JSONData(name));
+        json.Add("serviceName", new JSONData(serviceName));
         json.Add("targets", module_targets);
         return json;
     }
@@ -138,7 +138,7 @@ public class ServiceModule : Morph
 
     /// <summary>
     /// The parameters field holds the same node as the "targets" entry, so the added "Time" also
-    /// appears in that node and in SerializeParams output.
+    /// appears in that node.
     /// </summary>
     protected struct ModuleData
     {

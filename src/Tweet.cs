@@ -85,7 +85,7 @@ public class Tweet : Module
                     stringToEdit = keyboard.text;
                     Share (stringToEdit, URL, string.Empty, "en");
                 }
-                SetVisible ();
+                SetInvisible ();
             }
 
         }

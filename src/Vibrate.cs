@@ -15,7 +15,7 @@ public class Vibrate : Module
 
     /// <summary>
     /// Vibrates NumberOfVibrations times, 0.7 s apart; zero or a negative count gives no vibration.
-    /// With Loop set, a fresh run starts after each pass, until hidden.
+    /// With Loop set and a count above zero, a fresh run starts after each pass, until hidden.
     /// </summary>
     public override IEnumerator Execute()
     {
@@ -25,7 +25,7 @@ public class Vibrate : Module
             Handheld.Vibrate();
             yield return new WaitForSeconds(0.7f);
         }
-        if (Loop)
+        if (Loop && NumberOfVibrations > 0)
         {
             StartCoroutine(Execute());
         }

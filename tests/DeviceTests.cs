@@ -81,6 +81,7 @@ public class DeviceTests : EngineTest
     public void VibrateRepeatsWhenLoopingUntilHiddenAndWebPagesOpen()
     {
         QList q = LoadSyncpoints("{\"type\":\"Vibrate\",\"loop\":true,\"params\":{\"NumberOfVibrations\":2}}," +
+            "{\"type\":\"Vibrate\",\"loop\":true,\"params\":{\"NumberOfVibrations\":0}}," +
             "{\"type\":\"OpenWebPage\",\"params\":{\"URL\":\"http://events.example/more\"}}", "");
         q.Execute(0);
         Run(3f);
@@ -104,6 +105,7 @@ public class DeviceTests : EngineTest
         TouchScreenKeyboard.current.done = true;
         Run(0.2f);
         Assert.Equal(1, Count("[device] OpenURL http://twitter.com/intent/tweet?text=" + new string('a', 140) + "&url=http%3A%2F%2Fshow.example%2F&related=&lang=en"));
+        Assert.False(TouchScreenKeyboard.current.active);
 
         q.Execute(1);
         Run(0.1f);

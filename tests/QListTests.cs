@@ -144,6 +144,12 @@ public class QListTests : EngineTest
         Assert.Equal("yes", (string)q.ServiceManager.Datastore.Get("ran"));
         Assert.Equal(Vector3.zero, q.GetModuleByID("p").transform.position);
         Assert.Equal(0, Count("exception:"));
+
+        // With an increment of 1 it ticks every second.
+        Object.DestroyImmediate(q.gameObject);
+        int ticks = Count("NotifyWrapper");
+        Load("{\"services\":[{\"type\":\"ConductorService\",\"secondIncrement\":1}],\"syncpoints\":[]}");
+        Assert.True(WaitFor(() => Count("NotifyWrapper") >= ticks + 2, 3));
     }
 
     [Fact]
@@ -185,11 +191,15 @@ public class QListTests : EngineTest
             "{\"type\":\"Plane\",\"id\":\"p\",\"label\":\"turned\",\"preDelay\":1,\"loop\":true,\"params\":{\"position\":[1,2,3],\"rotation\":[0,90,0],\"localScale\":[2,2,2],\"color\":[false,0,1,0,1]}}," +
             "{\"type\":\"Virus\",\"id\":\"v\",\"params\":{\"NumberOfTargets\":4}}," +
             "{\"type\":\"Vibrate\",\"id\":\"vb\",\"params\":{\"NumberOfVibrations\":2}}," +
-            "{\"type\":\"Morph\",\"id\":\"m\",\"params\":{\"id\":\"p\",\"Time\":1,\"params\":{\"position\":[0,0,0]}}}");
+            "{\"type\":\"Morph\",\"id\":\"m\",\"params\":{\"id\":\"p\",\"Time\":1,\"params\":{\"position\":[0,0,0]}}}," +
+            "{\"type\":\"AudioPlay\",\"id\":\"ap\",\"params\":{\"Volume\":1}}," +
+            "{\"type\":\"DatastorePut\",\"id\":\"d\",\"params\":{\"datastoreKey\":\"Volume\",\"datastoreValue\":\"0.25\"}}," +
+            "{\"type\":\"ServiceModule\",\"id\":\"s\",\"params\":{\"serviceName\":\"Datastore\",\"targets\":[{\"id\":\"ap\",\"params\":{\"Volume\":\"\"}}]}}");
         JSONArray modules = new JSONArray();
         foreach (Module m in q.syncpoints[0].modules) modules.Add(m.Serialize());
         foreach (JSONNode m in modules) m["id"] = m["id"] + "2";
         modules[3]["params"]["id"] = "p2";
+        modules[6]["params"]["targets"][0]["id"] = "ap2";
         Object.DestroyImmediate(q.gameObject);
 
         QList again = Load("{\"syncpoints\":[{\"label\":\"copy\",\"modules\":" + modules.ToString() + "}]}");
@@ -209,5 +219,12 @@ public class QListTests : EngineTest
 
         morph.SetTargetModuleId("v2");
         Assert.Same(again.GetModuleByID("v2"), morph.Target);
+        morph.Initialize();
+        Assert.Equal(Vector3.zero, (Vector3)morph.GetMorphItemValue("position"));
+
+        // The stored value and the service's target reach the copied AudioPlay.
+        again.Execute(0);
+        Run(1.2f);
+        Assert.Equal(0.25f, ((AudioPlay)again.GetModuleByID("ap2")).Volume);
     }
 }

@@ -158,8 +158,10 @@ public class SoundTests : EngineTest
         Assert.True(second.isPlaying);
         Assert.False(first.isPlaying);
 
-        // The loop period is the sum of the durations, 0.6 s.
+        // The loop period runs to the end of the last note, 0.8 s.
         Run(0.05f);
+        Assert.False(first.isPlaying);
+        Run(0.2f);
         Assert.True(first.isPlaying);
 
         // The callback syncpoint runs as the sequence starts, and the sequence's own note sounds.

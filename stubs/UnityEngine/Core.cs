@@ -75,7 +75,12 @@ namespace UnityEngine
         /// <summary>The keyboard last opened, for the host to type into.</summary>
         public static TouchScreenKeyboard current;
 
-        public bool active { get; set; }
+        private bool shown;
+        public bool active
+        {
+            get { return shown; }
+            set { if (value != shown) Debug.Log("[device] keyboard " + (value ? "shown" : "hidden")); shown = value; }
+        }
         public string text { get; set; } = string.Empty;
         public bool done { get; set; }
         public bool wasCanceled { get; set; }
