@@ -32,8 +32,9 @@ public class MyNetworkManager : NetworkManager
         }
         NetworkServer.AddPlayerForConnection(conn, player, playerControllerId);
 
-        // Handlers are registered again on every player added; registering the same message type
-        // replaces the previous handler.
+        // Handlers are registered again on every player added when the server has a local client;
+        // registering the same message type replaces the previous handler.
+        if (client == null) { return; }
         client.RegisterHandler(MyMsgType.NormVector, OnNormVector);
         client.RegisterHandler(MyMsgType.DataStorePut, OnDataStorePut);
         client.RegisterHandler(MyMsgType.SyncpointReceive, OnReceivedSyncpoint);

@@ -118,10 +118,15 @@ public class NetworkController_Client : NetworkBehaviour {
         weAreConnectedToMS = true;
         WWW www = new WWW("http://events.example/events.txt");
         yield return www;
+        // A failed request clears the flag, so the next OnGUI asks for the list again.
+        if (www.error != null) {
+            weAreConnectedToMS = false;
+            yield break;
+        }
         string reqString = www.text;
-        string[] lines = reqString.Split(new string[] {System.Environment.NewLine}, StringSplitOptions.None);
+        string[] lines = reqString.Split(new string[] {"\r\n", "\n"}, StringSplitOptions.None);
         foreach (string line in lines) {
-            if (line != String.Empty) {
+            if (line.Contains("|||")) {
                 string[] items = line.Split(new string[] { "|||" }, StringSplitOptions.None);
                 JSONClass n = new JSONClass();
                 JSONNode e = new JSONClass();
@@ -386,7 +391,7 @@ public class NetworkController_Client : NetworkBehaviour {
 
         GameObject[] slateObjects = FindObjectsOfType(typeof(GameObject)) as GameObject[];
         foreach (GameObject o in slateObjects) {
-            if ((o.tag != "Persistent" || !o.activeSelf)) {
+            if (o != null && (o.tag != "Persistent" || !o.activeSelf)) {
                 DestroyImmediate(o);
             }
         }

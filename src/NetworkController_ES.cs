@@ -268,10 +268,9 @@ public class NetworkController_ES : NetworkBehaviour {
             StreamReader srr = new StreamReader(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/es_config.txt", Encoding.Default);
             string line = srr.ReadLine();
 
-            // The reader is still open when this early return runs.
+            srr.Close();
             if (line == null) { return string.Empty; }
 
-            srr.Close();
             string[] seps = new string[1] { "|||" };
 
             return line.Split(seps, StringSplitOptions.None)[indx];
@@ -621,7 +620,7 @@ public class NetworkController_ES : NetworkBehaviour {
         // Destroys every GameObject not tagged "Persistent", including the QList object.
         foreach (GameObject go in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
         {
-            if (go.tag != "Persistent")
+            if (go != null && go.tag != "Persistent")
             {
                 UnityEngine.Object.DestroyImmediate(go);
             }
@@ -657,16 +656,17 @@ public class NetworkController_ES : NetworkBehaviour {
         Debug.Log("qListUrl " + qListUrl);
         this.qListUrl = qListUrl;
 
-        // Builds the cue list from whatever text comes back. A failed download still sets
-        // weHaveBuiltQList.
+        // Builds the cue list from whatever text comes back. A failed download is logged and leaves
+        // weHaveBuiltQList unset.
         WWW www = new WWW(qListUrl);
 
         yield return www;
 
         string mystring = www.text;
+        if (www.error != null) { Debug.LogError("Cue list download failed: " + www.error); }
 
         createQlist( mystring );
-        weHaveBuiltQList = true;
+        weHaveBuiltQList = www.error == null;
         www.Dispose();
         yield return null;
 
@@ -683,12 +683,14 @@ public class NetworkController_ES : NetworkBehaviour {
         WWW www = new WWW("http://fileserver.example/laitconn/downloadLAITianFiles.php",  wwwf);
 
         yield return www ;
+        if (www.error != null) { Debug.LogError("Cue list download failed: " + www.error); }
 
         createQlist( www.text );
 
         // shout it out to everyone to show the first syncpoint
         serverPlayerEntity.CallRpcCueSyncpoint(qlist.lastExecutedSyncpoint);
-        weHaveBuiltQList = true;
+        weHaveBuiltQList = www.error == null;
+        www.Dispose();
         
         yield return null;
 

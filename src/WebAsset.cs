@@ -35,6 +35,7 @@ public class WebAsset
         set
         {
             url = value;
+            www.Dispose();
             www = new WWW(value);
         }
     }

@@ -17,10 +17,6 @@ public class ShowTests : EngineTest
         File.WriteAllBytes(Path.Combine(web, "ev.png"), WebTests.Png(640, 360));
         File.WriteAllBytes(Path.Combine(web, "gone.png"), WebTests.Png(640, 360));
         File.WriteAllBytes(Path.Combine(web, "later.png"), WebTests.Png(640, 360));
-        File.WriteAllText(Path.Combine(web, "events.txt"),
-            "Ev|||http://events.example/show.json|||http://events.example/ev.png" + Environment.NewLine +
-            "Gone|||http://events.example/show.json|||http://events.example/gone.png" + Environment.NewLine +
-            "Later|||http://events.example/show.json|||http://events.example/later.png" + Environment.NewLine);
         File.WriteAllText(Path.Combine(web, "show.json"), "{\"syncpoints\":[" +
             "{\"label\":\"intro\",\"modules\":[{\"type\":\"DatastorePut\",\"params\":{\"datastoreKey\":\"seen\",\"datastoreValue\":\"intro\"}}]}," +
             "{\"label\":\"red\",\"modules\":[{\"type\":\"Plane\",\"id\":\"red\",\"label\":\"RedPlane\",\"params\":{\"color\":[false,1,0,0,1]}}]}," +
@@ -49,7 +45,13 @@ public class ShowTests : EngineTest
             {
                 Assert.True(WaitFor(() => serverSaid("listening on 127.0.0.1:25000"), 20));
 
+                // The events list is asked for again after a failed request.
                 Program.BuildScene("Client");
+                WaitFor(() => false, 0.5f);
+                File.WriteAllText(Path.Combine(web, "events.txt"),
+                    "Ev|||http://events.example/show.json|||http://events.example/ev.png" + Environment.NewLine +
+                    "Gone|||http://events.example/show.json|||http://events.example/gone.png" + Environment.NewLine +
+                    "Later|||http://events.example/show.json|||http://events.example/later.png" + Environment.NewLine);
                 NetworkController_Client nc = GameObject.Find("NetworkManager").GetComponent<NetworkController_Client>();
                 Assert.True(WaitFor(() => Array.Exists(Engine.DescribeScreen(), l => l.Contains("gone.png 576x324"))));
                 // Three images, each centred in its third of the screen.

@@ -50,6 +50,9 @@ public class WebTests : EngineTest
         NetworkManager.singleton.StartHost();
         NetworkController_ES es = GameObject.Find("NetworkManager").GetComponent<NetworkController_ES>();
         GameObject stray = new GameObject("stray");
+        es.StartCoroutine(es.getQList("http://events.example/none.json"));
+        Assert.True(WaitFor(() => Count("Cue list download failed") == 1));
+        Assert.False(es.weHaveBuiltQList);
 
         es.reset("night.json");
         Assert.True(WaitFor(() => es.weHaveBuiltQList));
