@@ -141,7 +141,7 @@ class Button : Module
                             // Needs an object named PlayerEntity that has a PlayerNetworkEntity;
                             // without it, GetComponent is called on null and throws.
                             PlayerNetworkEntity localplayer = GameObject.Find("PlayerEntity").GetComponent<PlayerNetworkEntity>();
-                            localplayer.CallCmdDatastoreRelayTransaction(datastoreKey, buttonObject["value"].Value);
+                            localplayer.CmdDatastoreRelayTransaction(datastoreKey, buttonObject["value"].Value);
                         }
                         if (callback != string.Empty && callback != null)
                         {

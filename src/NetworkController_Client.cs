@@ -406,17 +406,4 @@ public class NetworkController_Client : NetworkBehaviour {
         Debug.Log("Exiting gracefully?");
     }
 
-    void UNetVersion() {
-
-    }
-
-    public override bool OnSerialize(NetworkWriter writer, bool forceAll) {
-        bool wroteSyncVar = default(bool);
-        return wroteSyncVar;
-    }
-
-    public override void OnDeserialize(NetworkReader reader, bool initialState) {
-
-    }
-
 }

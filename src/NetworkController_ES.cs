@@ -328,7 +328,7 @@ public class NetworkController_ES : NetworkBehaviour {
               if (GUI.Button(new Rect(Screen.width / 4- Screen.width / 8, 5, Screen.width / 8 - 10, 20), "Reload"))
               {
                     // send an RPC to all clients
-                    serverPlayerEntity.CallRpcReset();
+                    serverPlayerEntity.RpcReset();
               }
             }
             // show the button to enable adding a new OSC target
@@ -387,7 +387,7 @@ public class NetworkController_ES : NetworkBehaviour {
                        }    
                        else
                        {
-                            serverPlayerEntity.CallRpcCueSyncpoint(show_syncpoint_index);
+                            serverPlayerEntity.RpcCueSyncpoint(show_syncpoint_index);
                        }
                 }
 
@@ -688,7 +688,7 @@ public class NetworkController_ES : NetworkBehaviour {
         createQlist( www.text );
 
         // shout it out to everyone to show the first syncpoint
-        serverPlayerEntity.CallRpcCueSyncpoint(qlist.lastExecutedSyncpoint);
+        serverPlayerEntity.RpcCueSyncpoint(qlist.lastExecutedSyncpoint);
         weHaveBuiltQList = www.error == null;
         www.Dispose();
         

@@ -35,7 +35,7 @@ public class PlayerNetworkEntity : NetworkBehaviour
     /// <summary>
     /// Every client, the server's own local one too, executes the syncpoint.
     /// </summary>
-    public void CallRpcCueSyncpoint(int syncpoint)
+    public void RpcCueSyncpoint(int syncpoint)
     {
         SyncPointMessage message = new SyncPointMessage();
         message.syncpoint = syncpoint;
@@ -45,12 +45,12 @@ public class PlayerNetworkEntity : NetworkBehaviour
     /// <summary>
     /// Every client reloads its cue list from its URL and starts again at syncpoint 0.
     /// </summary>
-    public void CallRpcReset()
+    public void RpcReset()
     {
         NetworkServer.SendToAll(RpcResetMsg, new PulseMessage());
     }
 
-    public void CallCmdDatastoreRelayTransaction(string key, string value)
+    public void CmdDatastoreRelayTransaction(string key, string value)
     {
         DataStorePutMessage message = new DataStorePutMessage();
         message.dsKey = key;

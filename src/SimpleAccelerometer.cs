@@ -121,7 +121,7 @@ class SimpleAccelerometer : Module
                         // A GameObject named "PlayerEntity" carrying a PlayerNetworkEntity must
                         // exist when reflection is on.
                         var player = GameObject.Find("PlayerEntity").GetComponent<PlayerNetworkEntity>() as PlayerNetworkEntity;
-                        player.CallCmdDatastoreRelayTransaction("shake", "1");
+                        player.CmdDatastoreRelayTransaction("shake", "1");
                     }
                 }
 

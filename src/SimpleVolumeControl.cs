@@ -33,7 +33,7 @@ public class SimpleVolumeControl : ServiceModule {
     if (this.shouldReflect) {
       // Needs a scene object named PlayerEntity that carries a PlayerNetworkEntity.
       PlayerNetworkEntity pne = GameObject.Find("PlayerEntity").GetComponent<PlayerNetworkEntity>();
-      pne.CallCmdDatastoreRelayTransaction("gyro", serviceData.Data.ToString());
+      pne.CmdDatastoreRelayTransaction("gyro", serviceData.Data.ToString());
     }
   }
 

@@ -469,15 +469,6 @@ namespace UnityEngine.Networking
         public virtual void OnStartLocalPlayer()
         {
         }
-
-        public virtual bool OnSerialize(NetworkWriter writer, bool initialState)
-        {
-            return false;
-        }
-
-        public virtual void OnDeserialize(NetworkReader reader, bool initialState)
-        {
-        }
     }
 
     public class NetworkManager : MonoBehaviour
