@@ -346,9 +346,8 @@ public class Morph : Module
             }
             else
             {
-	            // Despite its name, this flag is true once a colour tween has been made, which
-	            // skips the transform handling below.
-	            bool unhandled = false;
+	            // True once a colour tween has been made, which skips the transform handling below.
+	            bool handled = false;
 	            // Colour morphs for plane types
 	            switch (target.GetType().ToString())
                 {
@@ -362,7 +361,7 @@ public class Morph : Module
                                     (Color)item.data, 
                                     Time
                                 );
-                                unhandled = true;
+                                handled = true;
                                 break;
                             default:
                                 break;
@@ -378,7 +377,7 @@ public class Morph : Module
                                     (Color)item.data, 
                                     Time
                                 );
-                                unhandled = true;
+                                handled = true;
                                 break;
                             default:
                                 break;
@@ -394,7 +393,7 @@ public class Morph : Module
                                     (Color)item.data, 
                                     Time
                                 );
-                                unhandled = true;
+                                handled = true;
                                 break;
                             default:
                                 break;
@@ -404,7 +403,7 @@ public class Morph : Module
                         break;	                    
                 }
 	            
-	            if(!unhandled)
+	            if(!handled)
 				{
 	                
 	                // Only position, rotation and scale are allowed through; other keys are logged

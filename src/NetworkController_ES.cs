@@ -265,10 +265,10 @@ public class NetworkController_ES : NetworkBehaviour {
         try
         {
             
-            StreamReader srr = new StreamReader(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/es_config.txt", Encoding.Default);
-            string line = srr.ReadLine();
+            StreamReader reader = new StreamReader(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/es_config.txt", Encoding.Default);
+            string line = reader.ReadLine();
 
-            srr.Close();
+            reader.Close();
             if (line == null) { return string.Empty; }
 
             string[] seps = new string[1] { "|||" };

@@ -93,13 +93,13 @@ public class NoteSequence : Module {
 
     // A loop period ends where the last note ends, the largest onset plus duration; notes of 1 s at
     // 0 s and of 2 s at 1 s restart the sequence after 3 s.
-    float totOnset = 0f;
+    float sequenceEnd = 0f;
     foreach (NoteEvent ne in this.noteEvents) {
       this.StartCoroutine(this.PlayNote(ne));
-      totOnset = System.Math.Max(totOnset, ne.onset + ne.duration);
+      sequenceEnd = System.Math.Max(sequenceEnd, ne.onset + ne.duration);
     }
     if (Loop) {
-      yield return new WaitForSeconds(totOnset);
+      yield return new WaitForSeconds(sequenceEnd);
       this.StartCoroutine(this.Execute());
     }
     yield return null;
