@@ -84,7 +84,7 @@ class Conditional : ServiceModule
         // With >= and rhs "70", ifClause is taken 30 times in 100.
         if (datastoreKey.IndexOf("RandomPick") != 0)
         {
-            data = (string)datastore.Get(datastoreKey);
+            data = datastore.Get(datastoreKey);
         }
         else
         {

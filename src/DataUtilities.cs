@@ -179,7 +179,7 @@ public class DataUtilities
             {
                 // Any element containing the marker makes the whole parameter count as a datastore
                 // reference.
-                string param = (string)parameters[i];
+                string param = parameters[i];
                 if (param.Contains("DS::"))
                 {
                     return true;
@@ -188,7 +188,7 @@ public class DataUtilities
         }
         else
         {
-            string param = (string)parameters;
+            string param = parameters;
             if (param.Contains("DS::"))
             {
                 return true;
@@ -204,7 +204,7 @@ public class DataUtilities
 
     public static float GetFloatWithDSCheck(JSONNode parameters)
     {
-        string val = (string)parameters;
+        string val = parameters;
 
         // The text must have the form "DS::key|operand" with the marker at the start, because
         // Substring(4) drops the first four characters wherever the marker was found. Without a
@@ -295,7 +295,7 @@ public class DataUtilities
 
         for (int i = 0; i < parameter.Count; ++i)
         {
-            string param = (string)parameter[i];
+            string param = parameter[i];
 
 
             if (param.Contains("DS::"))

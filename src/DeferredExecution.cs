@@ -25,7 +25,7 @@ public class DeferredExecution : ServiceModule {
   protected override void ParseCallbacks(SimpleJSON.JSONArray targets) {
     if (this.deferredTargets != null) {
       foreach (SimpleJSON.JSONNode target in targets) {
-        this.deferredTargets.Add((string)target["id"]);
+        this.deferredTargets.Add(target["id"]);
       }
     }
   }

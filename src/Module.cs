@@ -256,7 +256,6 @@ public abstract class Module : MonoBehaviour {
         json.Add("loop", new JSONData(Loop));
         json.Add("params", SerializeParams());
         
-        var webAssets = WebAssets;
         if (webAssets != null)
         {
             json.Add("webAssets", new JSONArray());

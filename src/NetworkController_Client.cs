@@ -123,8 +123,7 @@ public class NetworkController_Client : NetworkBehaviour {
             weAreConnectedToMS = false;
             yield break;
         }
-        string reqString = www.text;
-        string[] lines = reqString.Split(new string[] {"\r\n", "\n"}, StringSplitOptions.None);
+        string[] lines = www.text.Split(new string[] {"\r\n", "\n"}, StringSplitOptions.None);
         foreach (string line in lines) {
             if (line.Contains("|||")) {
                 string[] items = line.Split(new string[] { "|||" }, StringSplitOptions.None);
@@ -339,8 +338,7 @@ public class NetworkController_Client : NetworkBehaviour {
         GameObject t = new GameObject();
         t.name = QList.NAME;
         qlist = t.AddComponent<QList>();
-        string responseQ = www.text;
-        qlist.Initialize(responseQ);
+        qlist.Initialize(www.text);
         weHaveBuiltQList = true;
         www.Dispose();
         while (!qlist.IsLoaded) {

@@ -247,12 +247,11 @@ public class NetworkController_ES : NetworkBehaviour {
         {
             Debug.Log("Create match succeeded");
 
-            MatchInfo hostInfo = matchInfo;
             // Listens on port 25000 for the created match before StartHost runs on the same match
             // info.
-            NetworkServer.Listen(hostInfo, 25000);
+            NetworkServer.Listen(matchInfo, 25000);
 
-            NetworkManager.singleton.StartHost(hostInfo);
+            NetworkManager.singleton.StartHost(matchInfo);
         }
         else
         {
@@ -662,10 +661,9 @@ public class NetworkController_ES : NetworkBehaviour {
 
         yield return www;
 
-        string mystring = www.text;
         if (www.error != null) { Debug.LogError("Cue list download failed: " + www.error); }
 
-        createQlist( mystring );
+        createQlist( www.text );
         weHaveBuiltQList = www.error == null;
         www.Dispose();
         yield return null;
@@ -789,7 +787,7 @@ public class NetworkController_ES : NetworkBehaviour {
        www.Dispose();
        // The config JSON must have a "qListUrl" string. The cue list download only starts after
        // the config has loaded.
-       StartCoroutine( getQList((string)N["qListUrl"]) );
+       StartCoroutine( getQList(N["qListUrl"]) );
 
      }
 
@@ -829,7 +827,7 @@ public class NetworkController_ES : NetworkBehaviour {
  
        N = JSON.Parse (allFileText);
 
-       qListUrl = (string)N["qListUrl"];
+       qListUrl = N["qListUrl"];
 
        StartCoroutine( getQListByName( fname ) );
 

@@ -55,9 +55,7 @@ public class Note : MonoBehaviour {
   }
 
   public SimpleJSON.JSONClass SerializeParams() {
-    SimpleJSON.JSONClass payload = new SimpleJSON.JSONClass();
-
-    return payload;
+    return new SimpleJSON.JSONClass();
   }
 
 }

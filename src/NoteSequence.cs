@@ -112,9 +112,7 @@ public class NoteSequence : Module {
   }
 
   public override SimpleJSON.JSONClass SerializeParams() {
-    SimpleJSON.JSONClass payload = new SimpleJSON.JSONClass();
-
-    return payload;
+    return new SimpleJSON.JSONClass();
   }
 
 }

@@ -36,8 +36,7 @@ public class OpenWebPage : Module
 	/// </summary>
 	public override JSONClass SerializeParams()
 	{
-		JSONClass obj = new JSONClass();
-		return obj;
+		return new JSONClass();
 	}
 
 	/// <summary>

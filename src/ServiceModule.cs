@@ -152,10 +152,7 @@ public class ServiceModule : Morph
             if (svc != null)
             {
                 // Time becomes the service Rate, so a target's morph can take one update period.
-                float time = 0.1f;
-                if (svc != null)
-                    time = svc.Rate;
-                this.parameters.Add("Time", new JSONData(time));
+                this.parameters.Add("Time", new JSONData(svc.Rate));
             }
         }
     }
@@ -171,10 +168,7 @@ public class ServiceModule : Morph
             PeriodicService svc = targetService as PeriodicService;
             if (svc != null)
             {
-                float time = 0.1f;
-                if (svc != null)
-                    time = svc.Rate;
-                this.parameters.Add("Time", new JSONData(time));
+                this.parameters.Add("Time", new JSONData(svc.Rate));
             }
         }
     }

@@ -120,7 +120,7 @@ class SimpleAccelerometer : Module
                     {
                         // A GameObject named "PlayerEntity" carrying a PlayerNetworkEntity must
                         // exist when reflection is on.
-                        var player = GameObject.Find("PlayerEntity").GetComponent<PlayerNetworkEntity>() as PlayerNetworkEntity;
+                        var player = GameObject.Find("PlayerEntity").GetComponent<PlayerNetworkEntity>();
                         player.CmdDatastoreRelayTransaction("shake", "1");
                     }
                 }

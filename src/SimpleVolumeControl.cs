@@ -59,9 +59,9 @@ public class SimpleVolumeControl : ServiceModule {
     }
 
     if (m.GetType().ToString() == "AudioPlay") {
-      this.currentTween = DOTween.To(() => { return ((m.GetGameObject().GetComponent<AudioPlay>().Volume)); }, (x) => { m.GetGameObject().GetComponent<AudioPlay>().Volume = x; }, currVolume + volumeIncr, Time);
+      this.currentTween = DOTween.To(() => m.GetGameObject().GetComponent<AudioPlay>().Volume, x => m.GetGameObject().GetComponent<AudioPlay>().Volume = x, currVolume + volumeIncr, Time);
     } else if (m.GetType().ToString() == "RandomAudio") {
-      this.currentTween = DOTween.To(() => { return ((m.GetGameObject().GetComponent<RandomAudio>().Volume)); }, (x) => { m.GetGameObject().GetComponent<RandomAudio>().Volume = x; }, currVolume + volumeIncr, Time);
+      this.currentTween = DOTween.To(() => m.GetGameObject().GetComponent<RandomAudio>().Volume, x => m.GetGameObject().GetComponent<RandomAudio>().Volume = x, currVolume + volumeIncr, Time);
     }
 
   }

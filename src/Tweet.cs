@@ -31,8 +31,7 @@ public class Tweet : Module
 
     public override JSONClass SerializeParams()
     {
-		JSONClass jsonParams = new JSONClass ();
-		return jsonParams;
+		return new JSONClass ();
     }
 
     /// <summary>
