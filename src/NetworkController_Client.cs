@@ -356,8 +356,8 @@ public class NetworkController_Client : NetworkBehaviour {
 
         //test-based, hard-coded server connection; use live input field on the phone for real use
        
-          NetworkManager.singleton.networkAddress = "10.0.1.42";
-          NetworkManager.singleton.networkPort = 25000;
+          NetworkManager.singleton.networkAddress = SolbeRio.Constants.LAN_IP;
+          NetworkManager.singleton.networkPort = SolbeRio.Constants.LAN_PORT;
           NetworkManager.singleton.StartClient();
     }
 

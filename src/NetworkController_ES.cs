@@ -799,12 +799,12 @@ public class NetworkController_ES : NetworkBehaviour {
     /// <returns>The LAN server.</returns>
     IEnumerator StartLANServer()
     {
-        DebugConsole.Log("Starting LAN Server=10.0.1.42");
-        qListUrl = "http://10.0.1.42/LAIT_FILE.json";
+        DebugConsole.Log("Starting LAN Server=" + Constants.LAN_IP);
+        qListUrl = "http://" + Constants.LAN_IP + "/LAIT_FILE.json";
 
-         StartCoroutine( getQList("http://10.0.1.42/LAIT_FILE.json") );
+         StartCoroutine( getQList("http://" + Constants.LAN_IP + "/LAIT_FILE.json") );
          // The LAN host uses the same port, 25000, as the internet listener.
-         NetworkManager.singleton.networkPort = 25000;
+         NetworkManager.singleton.networkPort = Constants.LAN_PORT;
          NetworkManager.singleton.StartHost();
          yield return null;
 
